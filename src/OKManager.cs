@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class OKManager : OdnoklassnikiWebplayerAPI {
+
+	public Text txtLog;
+	public Button btn;
+
+	void Start () {
+
+	}
+}
