@@ -29,7 +29,7 @@ public class Const {
 		public static string UrlServer {
 			get {
 				string url = string.Empty;
-				url = "http://game-server.example:49863/api/Players";
+				url = Environment.GetEnvironmentVariable ("GAME_SERVER_URL") ?? "http://game-server.example:49863/api/Players";
 				return url;
 			}
 		}

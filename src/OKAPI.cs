@@ -23,7 +23,7 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 	string  app_secret_key = "YOUR_APP_SECRET_KEY";
 	string  secret_session_key_token = "YOUR_SECRET_SESSION_KEY";
 	string  access_token = "YOUR_ACCESS_TOKEN";
-	string ok_api = "https://api.ok.ru/fb.do?";
+	string ok_api = Environment.GetEnvironmentVariable ("OK_API_URL") ?? "https://api.ok.ru/fb.do?";
 	public string Item_Id;
 	private Texture2D Img_OK;
 	Vector2 pivot = new Vector2(.5f, .5f);
