@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TouchScript.Hit;
-using TouchScript.Pointers;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -13,6 +13,7 @@ public class Hero : MonoBehaviour
     Vector3 localPositionToGo;
     Transform thisTransform;
     bool stop;
+    bool walking;
 
     private void Awake()
     {
@@ -24,6 +25,7 @@ public class Hero : MonoBehaviour
 
     private void Start()
     {
+        gmc.on_stop_play += gmc_on_stop_play;
         if (Player.Instance.Sprite_100 != null)
         {
             mr_Icon.material.mainTexture = Player.Instance.Sprite_100.texture;
@@ -74,10 +76,23 @@ public class Hero : MonoBehaviour
         if (localPositionToGo != thisTransform.localPosition)
         {
             gmc.gotoAndPlay(2);
+            walking = true;
         }
     }
 
+    /// <summary>
+    /// Eases toward the target set by GoToNewPosition; on arrival the walk clip ends its loop.
+    /// </summary>
     public void Update()
     {
+        if (!walking)
+            return;
+        thisTransform.localPosition = Vector3.Lerp(thisTransform.localPosition, localPositionToGo, Speed * Time.deltaTime);
+        if (Vector3.Distance(thisTransform.localPosition, localPositionToGo) < 0.1f)
+        {
+            thisTransform.localPosition = localPositionToGo;
+            walking = false;
+            stop = true;
+        }
     }
 }

@@ -93,6 +93,7 @@ public class NPC
             case "KrabKing": return Player.NPCType.KrabKing;
             case "Cubic": return Player.NPCType.Cubic;
             case "Pirat": return Player.NPCType.Pirat;                        
+            case "Maid": return Player.NPCType.Maid;
         }
         return Player.NPCType.None;
     }

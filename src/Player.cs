@@ -6,7 +6,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using DaldeVan.Localization;
-using TouchScript.Gestures.UI;
 
 /// <summary>
 /// Process-wide player state. It is reached through Instance, and most setters save to SrvConnect
@@ -64,6 +63,7 @@ public class Player
         KrabKing,
         Cubic,
         Pirat,
+        Maid,
         None
     }
     public enum PlRequest
@@ -768,6 +768,7 @@ public class Player
         }
     }
 
+    [Serializable]
     public class PlayerRequest
     {
         public int Id;
@@ -935,6 +936,7 @@ public class Player
     public List<AchievementPlayer> AchievementPlayerList = new List<AchievementPlayer>();
 
     private SCTimer SCTimer;
+    private Coroutine _crtnAction, _crtnTimeInGame, _crtnPotion, _crtnFortune, _crtnHealth;
     public SrvConnect SrvConnect = Singleton<SrvConnect>.Instance;
     public LocalizationManager LocalMan = Singleton<LocalizationManager>.Instance;
     public LoadUIManager LoadUIManager = Singleton<LoadUIManager>.Instance;
@@ -962,8 +964,8 @@ public class Player
         // With no action available for the current level, the countdown is not restarted.
         if (ActionCrrnt == null)
             return;
-        SCTimer.StopCoroutine("Action_Time");
-        SCTimer.StartCoroutine(Action_Time());
+        if (_crtnAction != null) SCTimer.StopCoroutine(_crtnAction);
+        _crtnAction = SCTimer.StartCoroutine(Action_Time());
     }
     /// <summary>
     /// Seconds left until 23:59:59, assuming ServerSeconds counts seconds since midnight. For
@@ -1039,11 +1041,10 @@ public class Player
     /// </summary>
     public Achievement PlayerAchievement_AddPrice(Achievement achv)
     {
-        // The scan stops at the first entry that is either Coin or the reward type. Whenever the
-        // Coin entry comes first in InventoryAll, the Price is added to Coins.
+        // The Price goes into the reward's own item; a Coin reward goes through Coins.
         for (int i = 0; i < InventoryAll.Length; i++)
         {
-            if (InventoryAll[i].Type == InventoryType.Coin)
+            if (InventoryAll[i].Type == InventoryType.Coin && achv.InventoryObject.Type == InventoryType.Coin)
             {
                 Coins += achv.Price;
                 break;
@@ -1117,8 +1118,8 @@ public class Player
     }
     public void StartAchievement_TimeInGame()
     {
-        SCTimer.StopCoroutine("PlAchv_TimeInGame");
-        SCTimer.StartCoroutine(PlAchv_TimeInGame());
+        if (_crtnTimeInGame != null) SCTimer.StopCoroutine(_crtnTimeInGame);
+        _crtnTimeInGame = SCTimer.StartCoroutine(PlAchv_TimeInGame());
     }
     /// <summary>
     /// Counts down 60 one-second ticks, so TimeInGame gains one unit per minute of play.
@@ -1296,13 +1297,13 @@ public class Player
     
     public void Start_PotionTime()
     {
-        SCTimer.StopCoroutine("ChangePotionTime");
-        SCTimer.StartCoroutine(ChangePotionTime());
+        if (_crtnPotion != null) SCTimer.StopCoroutine(_crtnPotion);
+        _crtnPotion = SCTimer.StartCoroutine(ChangePotionTime());
     }
     public void Start_FortuneTime()
     {
-        SCTimer.StopCoroutine("Change_FortuneTime");
-        SCTimer.StartCoroutine(Change_FortuneTime());
+        if (_crtnFortune != null) SCTimer.StopCoroutine(_crtnFortune);
+        _crtnFortune = SCTimer.StartCoroutine(Change_FortuneTime());
     }
     
     /// <summary>
@@ -1315,10 +1316,11 @@ public class Player
             GameObject go = (GameObject)UnityEngine.MonoBehaviour.Instantiate(Resources.Load<GameObject>("Prefabs/GO"));
             SCTimer = go.GetComponent<SCTimer>();
         }
-        SCTimer.StopCoroutine("RestoreHealth");
+        if (_crtnHealth != null) SCTimer.StopCoroutine(_crtnHealth);
+        _crtnHealth = null;
         if (stop)
             return;
-        SCTimer.StartCoroutine(RestoreHealth());
+        _crtnHealth = SCTimer.StartCoroutine(RestoreHealth());
     }
 
     /// <summary>

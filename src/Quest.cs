@@ -118,7 +118,7 @@ public class Quest
         g.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 600);
         // For the maid, the skip button is hidden on her second quest until it is completed; the
         // array needs at least two entries here.
-        if (Npc.NpcType == NPC.NPCType.Maid && Npc.QuestsArray[1] == this && !Complete) g.GetComponent<QuestPrefab>().ShowBtnSkip = false;
+        if (Npc.NpcType == Player.NPCType.Maid && Npc.QuestsArray[1] == this && !Complete) g.GetComponent<QuestPrefab>().ShowBtnSkip = false;
         Messenger<Popup>.Broadcast(Const.EventType.ShowPopup.ToString(), g.GetComponent<Popup>());
     }
     public void CloseQuest()

@@ -1,8 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// Has no members; only a component type.
+/// Hosts the player's timer coroutines, so it is kept across scene loads.
 /// </summary>
 public class SCTimer : MonoBehaviour
 {
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
 }

@@ -6,7 +6,6 @@ using System;
 using VK.Core;
 using com.playGenesis.VkUnityPlugin;
 using DaldeVan.IAP;
-using DaldeVan.Network;
 using SimpleJSON;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
@@ -331,7 +330,7 @@ public class VKManager : Singleton<VKManager> {
         yield return(StartCoroutine(Player.Instance.SrvConnect.UpdateOrder_VK(orderId)));
     }
 
-    public void Post(string msg, string attach, Action<VKRequest> CallBackFunction) {
+    public void Post(string msg, string attach, Action<VKRequest> CallBackFunction = null) {
 
         Debug.Log ("Post wall for " + Player.Instance.SocialType.ToString());
 
