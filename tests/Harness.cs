@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using GameServer;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>One server stand-in and one game loaded on a device (job 1) for the whole process.</summary>
+    public sealed class GameFixture : IDisposable
+    {
+        public readonly GameServerHost Server = GameServerHost.Start();
+        public readonly bool StartShown;
+        public readonly float BarFill;
+
+        public GameFixture()
+        {
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.PlayersUrl);
+            Environment.SetEnvironmentVariable("OK_API_URL", Server.BaseUrl + "/fb.do?");
+            Scenes.Register("none");
+            SceneManager.LoadScene(Const.Scenes.Loading);
+            Engine.RunUntil(() => Player.Instance.LoadUIManager.StepLoad >= 1f, 120);
+            Engine.Run(1);
+            StartShown = GameObject.Find("btnStart") != null;
+            BarFill = Player.Instance.LoadUIManager.imgLoad.fillAmount;
+        }
+
+        public void Dispose() => Server.Stop();
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture> { }
+
+    /// <summary>Base of the in-process job tests: the loaded game and the host's commands.</summary>
+    [Collection("Game")]
+    public abstract class GameTest
+    {
+        protected readonly GameFixture Fixture;
+        protected GameTest(GameFixture fixture) => Fixture = fixture;
+
+        protected static Player P => Player.Instance;
+        protected static string Run(string command) => Commands.Execute(command);
+        protected static GameObject Find(string name) => GameObject.Find(name);
+        protected static T Get<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
+        protected static string Text(string name) => Get<UnityEngine.UI.Text>(name).text;
+
+        /// <summary>The Map scene with no popup open.</summary>
+        protected static void ToMap()
+        {
+            if (Application.loadedLevelName != Const.Scenes.Map)
+            {
+                if (Find("btnStart") != null) Run("click btnStart");
+                else { SceneManager.LoadScene(Const.Scenes.Map); Engine.Run(1); }
+            }
+            Engine.Run(1);
+        }
+    }
+
+    /// <summary>Runs the host as a child process with scripted commands against a server stand-in.</summary>
+    public static class HostProcess
+    {
+        public static string Run(GameServerHost server, string platform, params string[] commands)
+        {
+            var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" {platform}")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+            };
+            psi.Environment["GAME_SERVER_URL"] = server.PlayersUrl;
+            psi.Environment["OK_API_URL"] = server.BaseUrl + "/fb.do?";
+            using var process = Process.Start(psi);
+            var error = process.StandardError.ReadToEndAsync();
+            foreach (var c in commands.Append("quit")) process.StandardInput.WriteLine(c);
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120_000), "host did not finish");
+            return output + error.Result;
+        }
+    }
+}
