@@ -48,7 +48,12 @@ namespace Host
             Add<MainCamera>(cameras.gameObject);
             var game = New<StartGame>("StartGame");
             game.mainCamera = cameras;
-            game.levelStartPrefab = Engine.Prefab("LevelStart", go => { Add<LevelStartPrefab>(go); PopupOf(go, Const.PopupType.None); });
+            game.levelStartPrefab = Engine.Prefab("LevelStart", go =>
+            {
+                var start = Add<LevelStartPrefab>(go);
+                foreach (var star in new[] { start.img_Star1, start.img_Star2, start.img_Star3 }) star.SetActive(false);
+                PopupOf(go, Const.PopupType.None);
+            });
             game.levelLosePrefab = Engine.Prefab("LevelLose", go => { Add<LevelLosePrefab>(go); PopupOf(go, Const.PopupType.None); });
             game.questPrefab = Engine.Prefab("Quest", go => { Add<QuestPrefab>(go); PopupOf(go, Const.PopupType.Quest).DestroyAfterHide = true; });
             game.questBayPrefab = Engine.Prefab("QuestBay", go => { Add<QuestBayPrefab>(go); PopupOf(go, Const.PopupType.None).DestroyAfterHide = true; });
@@ -63,6 +68,7 @@ namespace Host
             map.clr_Active = Color.yellow;
             map.clr_NotAct = Color.white;
             Fill(map);
+            foreach (var b in new[] { map.btn_Forest, map.btn_Elfgrad, map.btn_Beach, map.btn_Sea }) b.gameObject.SetActive(false);
 
             game.LevelIcons = new LevelIconPrefab[LevelCount];
             for (int i = 0; i < LevelCount; i++)

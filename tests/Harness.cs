@@ -23,6 +23,7 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.PlayersUrl);
             Environment.SetEnvironmentVariable("OK_API_URL", Server.BaseUrl + "/fb.do?");
+            Server.Store.Edit("rival", p => p.Games[1] = new GameState { Enable = true, Done = true, Stars = 2, Score = 900 });
             Scenes.Register("none");
             SceneManager.LoadScene(Const.Scenes.Loading);
             Engine.RunUntil(() => Player.Instance.LoadUIManager.StepLoad >= 1f, 120);
@@ -50,16 +51,26 @@ namespace Tests
         protected static T Get<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
         protected static string Text(string name) => Get<UnityEngine.UI.Text>(name).text;
 
-        /// <summary>The Map scene with no popup open.</summary>
+        /// <summary>A freshly loaded Map scene: from the loading screen's Start, back from a level, or loaded again.</summary>
         protected static void ToMap()
         {
-            if (Application.loadedLevelName != Const.Scenes.Map)
-            {
-                if (Find("btnStart") != null) Run("click btnStart");
-                else { SceneManager.LoadScene(Const.Scenes.Map); Engine.Run(1); }
-            }
+            if (Find("btnStart") != null) Run("click btnStart");
+            else if (Application.loadedLevelName.StartsWith(Const.Levels.Level_)) Run("key Escape");
+            else { SceneManager.LoadScene(Const.Scenes.Map); Engine.Run(1); }
             Engine.Run(1);
         }
+
+        /// <summary>Opens the level popup of a game from its map icon and starts the level.</summary>
+        protected static void StartLevel(int number)
+        {
+            ToMap();
+            P.Health = Math.Max(P.Health, 1);
+            Run("tap LevelIcon_" + number);
+            Run("click Btn_Start");
+            Assert.Equal(Const.Levels.Level_ + number, Application.loadedLevelName);
+        }
+
+        protected static string L(string key) => DaldeVan.Localization.LocalizationManager.Instance.GetValue(key);
     }
 
     /// <summary>Runs the host as a child process with scripted commands against a server stand-in.</summary>

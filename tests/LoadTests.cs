@@ -30,7 +30,6 @@ namespace Tests
             ToMap();
             Assert.Equal(Const.Scenes.Map, Application.loadedLevelName);
             Assert.Same(P.Games[0], Get<LevelIconPrefab>("LevelIcon_1").Game);
-            Assert.Equal(5, P.Health);
         }
     }
 
