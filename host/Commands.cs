@@ -42,11 +42,7 @@ namespace Host
         static string Click(GameObject go)
         {
             var button = go.GetComponent<Button>();
-            if (button != null)
-            {
-                if (!button.interactable) return go.name + " is not interactable";
-                button.onClick.Invoke();
-            }
+            if (button != null && !button.interactable) return go.name + " is not interactable";
             foreach (var h in go.GetComponents<MonoBehaviour>().OfType<IPointerClickHandler>())
                 h.OnPointerClick(new PointerEventData(null) { position = Input.mousePosition });
             return "";

@@ -196,13 +196,17 @@ namespace Host
             options.TMapping = tonemapping;
             options.FadePnl = fade;
             options.PopupOptions = Make<Popup>("Popup_Options", null, false);
+            options.Btn_Close = options.PopupOptions.Btn_Close;
             Fill(options);
             var bay = New<PanelBay>("PanelBay");
             bay.tMapping = tonemapping;
             bay.fadePnl = fade;
             bay.popupBay = Make<Popup>("Popup_BayCoin", null, false);
+            bay.btn_Close = bay.popupBay.Btn_Close;
             Fill(bay);
-            Make<Glowworm_anim>("Glowworm").glowworm_pref = Engine.Prefab("Glowworm_pref", go => { });
+            var glowworm = Make<Glowworm_anim>("Glowworm");
+            glowworm.glowworm_pref = Engine.Prefab("Glowworm_pref", go => { });
+            glowworm.endPoints = Enumerable.Range(0, glowworm.numberOfObjects).Select(i => new Vector3(i * 2, 0, 0)).ToList();
             Make<Hand_anim>("Hand");
             Make<Gems>("Gem");
         }

@@ -1297,6 +1297,8 @@ public class Player
     
     public void Start_PotionTime()
     {
+        // The countdown starts from the PotionDate just set.
+        Update_PotionTime();
         if (_crtnPotion != null) SCTimer.StopCoroutine(_crtnPotion);
         _crtnPotion = SCTimer.StartCoroutine(ChangePotionTime());
     }

@@ -70,6 +70,17 @@ namespace Tests
             Assert.Equal(Const.Levels.Level_ + number, Application.loadedLevelName);
         }
 
+        /// <summary>Wins the last enabled level and claims the victory, back on the Map.</summary>
+        protected static Game WinNextLevel(int stars = 3, int score = 1200)
+        {
+            ToMap();
+            int number = P.GetNumberGame(P.GetLastEnableGame()) + 1;
+            StartLevel(number);
+            Run($"win {stars} {score}");
+            Run("click Btn_Complete");
+            return P.Games[number - 1];
+        }
+
         protected static string L(string key) => DaldeVan.Localization.LocalizationManager.Instance.GetValue(key);
     }
 

@@ -44,7 +44,7 @@ namespace Tests
             Assert.Equal(L("level") + " 1", popup.Lbl_Name.text);
             Assert.Contains(L("dec_score_2"), popup.Lbl_Task.text);
             Assert.Contains("1000", popup.Lbl_Task.text);
-            Assert.Equal(popup.img_InvLock, popup.Img_Inventory[1].sprite);
+            Assert.Equal(popup.img_InvLock, popup.Img_Inventory[2].sprite);
             Run("click Btn_TopGl");
             Assert.Equal("900", popup.TopPlayeers.First(t => t.gameObject.activeSelf && t.VKId == null && t.lbl_Score.text == "900").lbl_Score.text);
 
