@@ -63,7 +63,9 @@ namespace Host
             var p = Player.Instance;
             var sb = new StringBuilder();
             sb.AppendLine($"scene {Application.loadedLevelName}; player {p.VKId} {p.Name}; level {p.Level}; health {p.Health}/{p.HealthMaxValue}; "
-                + $"coins {(p.InventoryAll == null ? 0 : p.Coins)}; friends {string.Join(",", p.Friends.Select(f => f.VkId + ":" + f.First_Name))}");
+                + $"coins {(p.InventoryAll == null ? 0 : p.Coins)}; stars {(p.Games == null ? 0 : p.GetStars())}; "
+                + $"slots {string.Join(",", (p.InventorysMenu ?? new Player.InventoryMenu[0]).Where(m => m.GetInventory() != null).Select(m => m.Id + ":" + m.GetInventory().Type))}; "
+                + $"friends {string.Join(",", p.Friends.Select(f => f.VkId + ":" + f.First_Name + "/" + f.Level))}");
             foreach (var go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy))
             {
                 var parts = new StringBuilder();

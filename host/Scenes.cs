@@ -14,6 +14,7 @@ namespace Host
     public static class Scenes
     {
         static readonly string[] Products = { "healthmax", "gold2k", "gold750", "gold300", "gold135", "gold45", "gold15" };
+        static readonly decimal[] Prices = { 149, 990, 399, 199, 99, 39, 15 };
         static readonly float[] LocationX = { 1900, 1000, 100, -1000, -2000 };
         public const int LevelCount = 15;
 
@@ -23,7 +24,7 @@ namespace Host
             Const.PlType plType = platform == "vkweb" ? Const.PlType.vk : System.Enum.Parse<Const.PlType>(platform);
             Application.platform = platform == "gplay" ? RuntimePlatform.Android
                 : platform == "vkweb" || platform == "ok" ? RuntimePlatform.WebGLPlayer : RuntimePlatform.LinuxPlayer;
-            for (int i = 0; i < Products.Length; i++) UnityPurchasing.Prices[Products[i]] = 15 * (i + 1);
+            for (int i = 0; i < Products.Length; i++) UnityPurchasing.Prices[Products[i]] = Prices[i];
 
             Engine.RegisterPrefab("Prefabs/GO", Engine.Prefab("GO", go => Add<SCTimer>(go)));
             Engine.RegisterScene(Const.Scenes.Loading, () => PreLoad(plType));

@@ -24,6 +24,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.PlayersUrl);
             Environment.SetEnvironmentVariable("OK_API_URL", Server.BaseUrl + "/fb.do?");
             Server.Store.Edit("rival", p => p.Games[1] = new GameState { Enable = true, Done = true, Stars = 2, Score = 900 });
+            Server.Store.SaveRequest("1004", SystemInfo.deviceUniqueIdentifier, "GiveSupport", false);
             Scenes.Register("none");
             SceneManager.LoadScene(Const.Scenes.Loading);
             Engine.RunUntil(() => Player.Instance.LoadUIManager.StepLoad >= 1f, 120);

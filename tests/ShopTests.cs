@@ -1,0 +1,93 @@
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Tests
+{
+    public class ShopTests : GameTest
+    {
+        public ShopTests(GameFixture fixture) : base(fixture) { }
+
+        [Fact]
+        public void Job18_GooglePlayPurchaseGivesCoinsOnlyForAPaidReceiptTheStoreIssued()
+        {
+            ToMap();
+            Application.platform = RuntimePlatform.Android;
+            P.VKManager.InitIAP();
+            Engine.Run(1);
+            Run("click btn_BayCoin");
+            Assert.Equal("39", Get<ButtonBuy>("btn_gold45").TextPrice.text);
+
+            int coins = P.Coins;
+            Run("click btn_gold45");
+            Assert.Equal(coins, P.Coins);
+
+            UnityPurchasing.TakeOnePayment();
+            Run("click btn_gold45");
+            Assert.Equal(coins + 55, P.Coins);
+            Run("click btn_gold45");
+            Assert.Equal(coins + 55, P.Coins);
+
+            var product = new Product(new ProductDefinition("gold2k", "ru.norlezo.fablerush.gold2k_2", ProductType.Consumable),
+                new ProductMetadata("990", "gold2k", "", "RUB", 990), "{\"Store\":\"GooglePlay\",\"Payload\":\"forged\"}");
+            ((IStoreListener)P.VKManager.IAP).ProcessPurchase(new PurchaseEventArgs(product));
+            Assert.Equal(coins + 55, P.Coins);
+        }
+
+        [Fact]
+        public void Job18_VkPageOrderGivesTheItemOnceForAChargeableOrder()
+        {
+            using var server = GameServerHost.Start();
+            server.Store.AddOrder("1001", 77, 3, "chargeable");
+            server.Store.AddOrder("1001", 78, 3, "cancelled");
+            string output = HostProcess.Run(server, "vkweb", "send VKManager ReceiveUserId 1001", "wait 5",
+                "send VKManager ShowOrderBox gold45", "send VKManager OnOrderSuccess 77", "send VKManager OnOrderSuccess 77",
+                "send VKManager OnOrderSuccess 78", "send VKManager OnOrderCancel", "show");
+            Assert.Contains("coins 145;", output);
+            Assert.Contains("visibility = 'hidden'", output);
+            Assert.Contains("visibility = 'visible'", output);
+            Assert.True(server.Store.GetOrder("1001", 77).IsPicked);
+        }
+
+        [Fact]
+        public void Job18_OkPaymentPaysOnlyWhenThePageSaysOk()
+        {
+            var ok = Object.FindObjectOfType<OKAPI>();
+            int coins = P.Coins;
+            ok.ShowOrderBox(P.GetItemShopping("gold15"));
+            Engine.Run(1);
+            Assert.Equal(coins, P.Coins);
+            OdnoklassnikiWebplayerAPI.PayNext();
+            ok.ShowOrderBox(P.GetItemShopping("gold15"));
+            Engine.Run(1);
+            Assert.Equal(coins + 15, P.Coins);
+        }
+
+        [Fact]
+        public void Job19_FinishedRewardedAdGivesFifteenCoinsSkippedOrNoAdsGiveNothing()
+        {
+            ToMap();
+            Run("click btn_BayCoin");
+            int coins = P.Coins;
+            Run("click btn_FreeAds");
+            Assert.Equal(coins + 15, P.Coins);
+            try
+            {
+                Advertisement.NextResult = ShowResult.Skipped;
+                Run("click btn_FreeAds");
+                Advertisement.NextResult = ShowResult.Finished;
+                PlayerPrefs.SetInt("NoAds", 1);
+                Run("click btn_FreeAds");
+                Assert.Equal(coins + 15, P.Coins);
+            }
+            finally
+            {
+                Advertisement.NextResult = ShowResult.Finished;
+                PlayerPrefs.DeleteKey("NoAds");
+            }
+        }
+    }
+}
