@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -44,6 +45,20 @@ namespace Tests
             Assert.True(quest.Complete);
             Assert.DoesNotContain(quest, P.Quests);
             Assert.True(Fixture.Server.Store.Read(P.VKId, p => p.Quests[quest.Id].Complete));
+        }
+
+        [Fact]
+        public void OnlyTheMaidsSecondQuestHidesItsSkipButton()
+        {
+            ToMap();
+            var maid = P.GetNPC(Player.NPCType.Maid);
+            foreach (var (quest, skip) in new[] { (maid.QuestsArray[1], false), (maid.QuestsArray[0], true) })
+            {
+                quest.ShowQuest(false);
+                Engine.Run(0.1f);
+                var popup = Object.FindObjectsOfType<QuestPrefab>().Single(q => q.Quest == quest);
+                Assert.Equal(skip, popup.Btn_Skip.gameObject.activeSelf);
+            }
         }
 
         [Fact]

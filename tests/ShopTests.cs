@@ -88,6 +88,12 @@ namespace Tests
                 Advertisement.NextResult = ShowResult.Finished;
                 PlayerPrefs.DeleteKey("NoAds");
             }
+
+            var current = P.CurrentGame;
+            P.CurrentGame = P.Games[4];
+            P.SrvConnect.SaveGame(P.Games[4]);
+            P.CurrentGame = current;
+            Assert.StartsWith("[Ads] show video", Engine.Log.Last(l => l.StartsWith("[Ads]")));
         }
     }
 }
