@@ -1319,7 +1319,6 @@ public class Player
             SCTimer = go.GetComponent<SCTimer>();
         }
         if (_crtnHealth != null) SCTimer.StopCoroutine(_crtnHealth);
-        _crtnHealth = null;
         if (stop)
             return;
         _crtnHealth = SCTimer.StartCoroutine(RestoreHealth());
