@@ -83,9 +83,12 @@ public class StartGame : MonoBehaviour {
 			pl.CreateOther ();
 			pl.StartCoroutines ();
 			pl.IsFirstLoad = false;
-		}
+		} else
+			Messenger.Broadcast (Const.EventType.ChangeActionTime.ToString ());
+		// The hero stands where it was before the icons open the next level, then walks there.
+		if (!pl.IsFirstLoadHero)
+			Hero.UpdatePrevPosition ();
 		pl.UpdateGameIcons ();
-		Update_ExpPlayer ();
 
 		Vector3 mapPos = swipe_map.transform.localPosition;
 		swipe_map.transform.localPosition = new Vector3 (pl.MapXPosition, mapPos.y, mapPos.z);
@@ -96,18 +99,20 @@ public class StartGame : MonoBehaviour {
 			Hero.UpdatePosition ();
 			pl.IsFirstLoadHero = false;
 		} else {
-			Hero.UpdatePrevPosition ();
 			Hero.GoToNewPosition ();
 		}
-		StartNPCs ();
 
+		// Back from a victory, the NPCs start when its popup broadcasts UpdateForNPC.
 		Game game = pl.CurrentGame;
+		if (game == null || !game.Victory)
+			StartNPCs ();
 		if (game != null) {
 			if (game.Victory)
 				game.ShowLevel ();
 			else if (!game.IsBack)
 				game.ShowLevelLose ();
 		}
+		Update_ExpPlayer ();
 	}
 
 	void OnDestroy () {

@@ -18,6 +18,16 @@ public class UIMenu : MonoBehaviour {
         exp_Player.text = Player.Instance.GetExp();
         health_Player.text = Player.Instance.Health.ToString();
         Player.Instance.UpdateScrollExp(sld_ExpLine);
+        Messenger<string>.AddListener(Const.EventType.OnChangeHealth.ToString(), OnChangeHealth);
+        Messenger<string>.AddListener(Const.EventType.OnChangeLevel.ToString(), OnChangeLevel);
     }
+
+    void OnDestroy () {
+        Messenger<string>.RemoveListener(Const.EventType.OnChangeHealth.ToString(), OnChangeHealth);
+        Messenger<string>.RemoveListener(Const.EventType.OnChangeLevel.ToString(), OnChangeLevel);
+    }
+
+    void OnChangeHealth (string health) { health_Player.text = health; }
+    void OnChangeLevel (string level) { lvl_Player.text = level; }
 
 }

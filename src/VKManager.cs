@@ -115,6 +115,7 @@ public class VKManager : Singleton<VKManager> {
                         Player.Instance.Coins += 15;
                         break;
                     case "healthmax":
+                        Player.Instance.HealthMaxValue = 10;
                         Player.Instance.Health = 10;
                         break;
                 }
@@ -435,13 +436,6 @@ public class VKManager : Singleton<VKManager> {
             Player.Instance.FirstLoad = jsonData["FirstLoad"].AsBool;
 
             Player.Instance.OffsetHours = DateTime.Now.Hour - Player.Instance.CurrentServerDate.Hour;
-
-            DateTime dt = DateTime.Now;
-			Player.Instance.HealthLoad = Player.Instance.HealthLoad + Convert.ToInt32(dt.Subtract(Player.Instance.GameDate.AddHours(Player.Instance.OffsetHours)).TotalHours);
-			
-			if(Player.Instance.HealthLoad > Player.Instance.HealthMaxValue) {
-				Player.Instance.HealthLoad = Player.Instance.HealthMaxValue;
-			}
 
             string topPl = Player.Instance.GetTopPlayersIds();
             topPl += topPl.Length > 0 ? "," : string.Empty;

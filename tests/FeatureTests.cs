@@ -102,6 +102,9 @@ namespace Tests
         public void Job17_DailyOfferForThePlayersLevelWithTimeToMidnight()
         {
             ToMap();
+            ToMap();
+            ToMap();
+            Assert.NotEqual("", Get<ActionPrefab>("ActionTimer").lblTime.text);
             Run("click btn_Action");
             ActionGame action = P.ActionCrrnt;
             Assert.NotNull(action);

@@ -80,6 +80,9 @@ namespace Tests
             Assert.Equal(coins + (stored < 3 ? 3 * perStar : 0), P.Coins);
             Assert.Equal(3, game.Stars);
             Assert.True(Fixture.Server.Store.Read(P.VKId, p => p.Games[game.Id].Done && p.Games[game.Id].Score == 1200));
+            Assert.Equal(P.GetExp(), Text("Lbl_Exp"));
+            float from = StartGame.GetLvlPrefab(game).hero_Position.x, to = StartGame.GetLvlPrefab(P.Games[number]).hero_Position.x;
+            Assert.InRange(Find("Hero").transform.localPosition.x, System.Math.Min(from, to) + 1, System.Math.Max(from, to) - 1);
 
             coins = P.Coins;
             Run("click Btn_Complete");
@@ -88,6 +91,8 @@ namespace Tests
             Assert.Equal(coins + 1, P.Coins);
             Assert.True(next.Enable);
             Assert.Equal(StartGame.GetLvlPrefab(next).hero_Position.x, Find("Hero").transform.localPosition.x, 1);
+            var shown = Object.FindObjectsOfType<DialogPrefab>().Select(d => d.quest).Concat(Object.FindObjectsOfType<QuestPrefab>().Select(q => q.Quest)).ToList();
+            Assert.Equal(shown.Distinct().Count(), shown.Count);
         }
 
         [Fact]

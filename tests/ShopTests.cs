@@ -31,6 +31,13 @@ namespace Tests
             Run("click btn_gold45");
             Assert.Equal(coins + 55, P.Coins);
 
+            int max = P.HealthMaxValue;
+            UnityPurchasing.TakeOnePayment();
+            Run("click btn_Health");
+            Run("click btn_healthmax");
+            Assert.Equal((10, 10), (P.HealthMaxValue, P.Health));
+            P.HealthMaxValue = max;
+
             var product = new Product(new ProductDefinition("gold2k", "ru.norlezo.fablerush.gold2k_2", ProductType.Consumable),
                 new ProductMetadata("990", "gold2k", "", "RUB", 990), "{\"Store\":\"GooglePlay\",\"Payload\":\"forged\"}");
             ((IStoreListener)P.VKManager.IAP).ProcessPurchase(new PurchaseEventArgs(product));

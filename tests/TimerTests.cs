@@ -29,6 +29,7 @@ namespace Tests
             P.Health = 1;
             AssertPeriod(3600);
             Assert.True(Fixture.Server.Store.Read(P.VKId, p => p.Health == P.Health));
+            Assert.Equal(P.Health.ToString(), Text("health_Player"));
 
             Run("click btn_Inventory");
             var potion = P.GetInventoryObject(Player.InventoryType.StaminaPotion);
@@ -58,12 +59,15 @@ namespace Tests
         }
 
         [Fact]
-        public void Job10_OfflineHoursAreAddedAtLoadUpToTheMaximum()
+        public void Job10_OfflineHoursAreAddedOnceAtLoadUpToTheMaximum()
         {
-            using var server = GameServerHost.Start();
-            server.Store.Edit(SystemInfo.deviceUniqueIdentifier, p => { p.Health = 1; p.HealthMax = 5; p.GameDate = DateTime.Now.AddHours(-10); });
-            string output = HostProcess.Run(server, "none", "click btnStart", "show");
-            Assert.Contains("health 5/5", output);
+            foreach (var (platform, id, hours, health) in new[] { ("none", SystemInfo.deviceUniqueIdentifier, 2, 2), ("ok", "5001", 10, 5) })
+            {
+                using var server = GameServerHost.Start();
+                server.Store.Edit(id, p => { p.Health = 0; p.HealthMax = 5; p.GameDate = DateTime.Now.AddHours(-hours); });
+                string output = HostProcess.Run(server, platform, "click btnStart", "show");
+                Assert.Contains($"health {health}/5", output);
+            }
         }
     }
 }

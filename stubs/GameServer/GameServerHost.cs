@@ -93,17 +93,19 @@ public sealed class GameServerHost : IAsyncDisposable, IDisposable
 
         app.MapGet(P + "GetServerTime", () => Results.Text(((int)DateTime.Now.TimeOfDay.TotalSeconds).ToString(CultureInfo.InvariantCulture), "application/json"));
 
-        app.MapGet(P + "GetOrCreatePlayer/{id?}", (string id) =>
+        app.MapGet(P + "GetOrCreatePlayer/{id?}", (string id, HttpRequest r) =>
         {
             if (string.IsNullOrEmpty(id))
                 return Results.BadRequest();
             store.GetOrCreate(id);
+            // The OK client reads these two dates as OLE Automation dates; every other caller as ISO text.
+            object ClientDate(DateTime d) => r.Query["platform"] == "ok" ? d.ToOADate() : d.ToString(DateFormat, CultureInfo.InvariantCulture);
             return Json(store.Read(id, p => new
             {
                 p.ExperienceScore, p.Level, p.Health, p.HealthMax,
                 FortuneDate = p.FortuneDate.ToString(DateFormat, CultureInfo.InvariantCulture),
-                GameDate = p.GameDate.ToString(DateFormat, CultureInfo.InvariantCulture),
-                CurrentServerDate = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture),
+                GameDate = ClientDate(p.GameDate),
+                CurrentServerDate = ClientDate(DateTime.Now),
                 p.VolumeMusic, p.VolumeSound, p.MapXPosition, p.FirstLoad
             }));
         });
