@@ -15,6 +15,7 @@ namespace Host
     {
         static readonly string[] Products = { "healthmax", "gold2k", "gold750", "gold300", "gold135", "gold45", "gold15" };
         static readonly decimal[] Prices = { 149, 990, 399, 199, 99, 39, 15 };
+        static readonly string[] CoinPacks = Products.Skip(1).Append("FreeAds").ToArray();
         static readonly float[] LocationX = { 1900, 1000, 100, -1000, -2000 };
         public const int LevelCount = 15;
 
@@ -129,7 +130,7 @@ namespace Host
             offer.btn_Ok.gameObject.AddComponent<ButtonBuy>();
             Child("Text", offer.btn_Ok).AddComponent<Text>();
             var coins = MapPopup(game, Const.PopupType.BayCoin, "btn_BayCoin");
-            foreach (var item in Products.Skip(1).Append("FreeAds")) BuyButton(coins, item);
+            foreach (var item in CoinPacks) BuyButton(coins, item);
             var health = MapPopup(game, Const.PopupType.Health, "btn_Health");
             BuyButton(health, "healthmax");
             BuyButton(health, "Hearth");
@@ -203,6 +204,7 @@ namespace Host
             bay.tMapping = tonemapping;
             bay.fadePnl = fade;
             bay.popupBay = Make<Popup>("Popup_BayCoin", null, false);
+            foreach (var item in CoinPacks) BuyButton(bay.popupBay, item);
             bay.btn_Close = bay.popupBay.Btn_Close;
             Fill(bay);
             var glowworm = Make<Glowworm_anim>("Glowworm");

@@ -64,7 +64,13 @@ public class ButtonBuy : MonoBehaviour {
 	}
 
 	public void ClickBuy(){
-		Singleton<VKManager>.Instance.IAP.Buy (Item);
+		// On a web page the page's own order box takes the order; a device build asks the store.
+		if (Player.Instance.SocialType == Const.PlType.ok)
+			Player.Instance.OKManager.ShowOrderBox (Player.Instance.GetItemShopping (Item));
+		else if (Application.platform == RuntimePlatform.WebGLPlayer)
+			Singleton<VKManager>.Instance.ShowOrderBox (Item);
+		else
+			Singleton<VKManager>.Instance.IAP.Buy (Item);
 	}
 	private void HandleShowResult (UnityEngine.Advertisements.ShowResult result)
 	{

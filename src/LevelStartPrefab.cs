@@ -62,10 +62,9 @@ public class LevelStartPrefab : MonoBehaviour {
 
 		Btn_TopFr.onClick.AddListener(Btn_TopFr_OnClick);
 		Btn_TopGl.onClick.AddListener(Btn_TopGl_OnClick);
+		Btn_Lang.onClick.AddListener (Btn_Lang_OnClick);
 
-		Lbl_Complete.text = LocalizationManager.Instance.GetValue (ThisGame.Victory ? "complete" : "targets");
-		Lbl_Name.text = string.Format("{0} {1}", LocalizationManager.Instance.GetValue ("level"), Number+1);
-		Lbl_Task.text = ThisGame.GetStringTask ();
+		SetTexts ();
 
 		// After a win the count comes from Player.CurrentStars, otherwise from the level's Stars.
 		// Only three star images exist, so any count above 3 shows three.
@@ -142,6 +141,18 @@ public class LevelStartPrefab : MonoBehaviour {
 		for (int i = 0; i< Complete.Length; i++) {
 			Complete[i].SetActive(ThisGame.Victory);
 		}
+	}
+
+	void SetTexts(){
+		Lbl_Complete.text = LocalizationManager.Instance.GetValue (ThisGame.Victory ? "complete" : "targets");
+		Lbl_Name.text = string.Format("{0} {1}", LocalizationManager.Instance.GetValue ("level"), Number+1);
+		Lbl_Task.text = ThisGame.GetStringTask ();
+	}
+
+	// Switches ru/en as the loading screen's language button does; the open popup follows.
+	void Btn_Lang_OnClick(){
+		LocalizationManager.Instance.CurrentLocale = LocalizationManager.Instance.CurrentLocale == "ru" ? "en" : "ru";
+		SetTexts ();
 	}
 
 	void Btn_TopFr_OnClick(){

@@ -39,6 +39,7 @@ public class StartLoad : MonoBehaviour {
 
 		switch (PlType) {
 		case Const.PlType.none:
+			Player.Instance.VKManager.InitIAP ();
 			Player.Instance.VKManager.StartLoadDataDevice ();
 			break;
 		case Const.PlType.gplay:
@@ -47,8 +48,10 @@ public class StartLoad : MonoBehaviour {
 			break;
 		case Const.PlType.vk:
 			// On the web page the page itself sends ReceiveUserId to VKManager.
-			if (Application.platform != RuntimePlatform.WebGLPlayer)
+			if (Application.platform != RuntimePlatform.WebGLPlayer) {
+				Player.Instance.VKManager.InitIAP ();
 				Player.Instance.VKManager.StartLoadDataVK (this);
+			}
 			break;
 		case Const.PlType.ok:
 			Player.Instance.OKManager = OKAPI;

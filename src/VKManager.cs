@@ -342,6 +342,11 @@ public class VKManager : Singleton<VKManager> {
             default:
                 break;
             case Const.PlType.vk:
+                // On the web page there is no api: the page's JS API posts and answers ReceivePost.
+                if (api == null) {
+                    VK.Core.JSCore.Api("wall.post", "owner_id=" + Player.Instance.VKId + "&message=" + msg + "&attachments=" + attach, "ReceivePost");
+                    break;
+                }
 
                 VKRequest request = new VKRequest {
                     url = "wall.post?owner_id=" + VkApi.CurrentToken.user_id

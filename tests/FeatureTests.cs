@@ -121,9 +121,12 @@ namespace Tests
         public void Job06_LanguageSwitchChangesTextsAndTheWheelBackground()
         {
             using var server = GameServerHost.Start();
-            string output = HostProcess.Run(server, "none", "click btnLang", "click btnStart", "tap LevelIcon_1", "click btn_Fortune", "show");
-            Assert.Contains("Уровень 1", output);
-            Assert.Contains("Fortune/RussianSprite", output);
+            string[] output = HostProcess.Run(server, "none", "click btnLang", "click btnStart", "tap LevelIcon_1", "click btn_Fortune", "show", "click Btn_Lang", "show")
+                .Split("> click Btn_Lang");
+            Assert.Contains("Уровень 1", output[0]);
+            Assert.Contains("Fortune/RussianSprite", output[0]);
+            Assert.Contains("text=\"Level 1\"", output[1]);
+            Assert.Contains("Fortune/EnglishSprite", output[1]);
         }
     }
 }

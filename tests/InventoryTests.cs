@@ -144,6 +144,7 @@ namespace Tests
             Assert.Equal(25, P.Coins);
             Assert.Equal(moves + 10, wc.movesLeft);
             Assert.NotNull(Find("Popup_BayCoin"));
+            Assert.Equal("39", Get<ButtonBuy>("btn_gold45").TextPrice.text);
             Assert.False(JMFUtils.gm.canMove);
         }
     }

@@ -12,12 +12,9 @@ namespace Tests
         public ShopTests(GameFixture fixture) : base(fixture) { }
 
         [Fact]
-        public void Job18_GooglePlayPurchaseGivesCoinsOnlyForAPaidReceiptTheStoreIssued()
+        public void Job18_StorePurchaseGivesCoinsOnlyForAPaidReceiptTheStoreIssued()
         {
             ToMap();
-            Application.platform = RuntimePlatform.Android;
-            P.VKManager.InitIAP();
-            Engine.Run(1);
             Run("click btn_BayCoin");
             Assert.Equal("39", Get<ButtonBuy>("btn_gold45").TextPrice.text);
 
@@ -31,9 +28,11 @@ namespace Tests
             Run("click btn_gold45");
             Assert.Equal(coins + 55, P.Coins);
 
-            int max = P.HealthMaxValue;
-            UnityPurchasing.TakeOnePayment();
+            int max = P.HealthMaxValue, log = Engine.Log.Count;
             Run("click btn_Health");
+            Run("click btn_Hearth");
+            Assert.DoesNotContain(Engine.Log.Skip(log), l => l.Contains("Exception"));
+            UnityPurchasing.TakeOnePayment();
             Run("click btn_healthmax");
             Assert.Equal((10, 10), (P.HealthMaxValue, P.Health));
             P.HealthMaxValue = max;
@@ -51,7 +50,7 @@ namespace Tests
             server.Store.AddOrder("1001", 77, 3, "chargeable");
             server.Store.AddOrder("1001", 78, 3, "cancelled");
             string output = HostProcess.Run(server, "vkweb", "send VKManager ReceiveUserId 1001", "wait 5",
-                "send VKManager ShowOrderBox gold45", "send VKManager OnOrderSuccess 77", "send VKManager OnOrderSuccess 77",
+                "click btnStart", "click btn_BayCoin", "click btn_gold45", "send VKManager OnOrderSuccess 77", "send VKManager OnOrderSuccess 77",
                 "send VKManager OnOrderSuccess 78", "send VKManager OnOrderCancel", "show");
             Assert.Contains("coins 145;", output);
             Assert.Contains("visibility = 'hidden'", output);
@@ -62,15 +61,20 @@ namespace Tests
         [Fact]
         public void Job18_OkPaymentPaysOnlyWhenThePageSaysOk()
         {
-            var ok = Object.FindObjectOfType<OKAPI>();
-            int coins = P.Coins;
-            ok.ShowOrderBox(P.GetItemShopping("gold15"));
-            Engine.Run(1);
-            Assert.Equal(coins, P.Coins);
-            OdnoklassnikiWebplayerAPI.PayNext();
-            ok.ShowOrderBox(P.GetItemShopping("gold15"));
-            Engine.Run(1);
-            Assert.Equal(coins + 15, P.Coins);
+            ToMap();
+            Run("click btn_BayCoin");
+            P.OKManager = Object.FindObjectOfType<OKAPI>();
+            P.SocialType = Const.PlType.ok;
+            try
+            {
+                int coins = P.Coins;
+                Run("click btn_gold15");
+                Assert.Equal(coins, P.Coins);
+                OdnoklassnikiWebplayerAPI.PayNext();
+                Run("click btn_gold15");
+                Assert.Equal(coins + 15, P.Coins);
+            }
+            finally { P.SocialType = Const.PlType.none; }
         }
 
         [Fact]

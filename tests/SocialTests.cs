@@ -16,11 +16,14 @@ namespace Tests
         {
             using var server = GameServerHost.Start();
             server.Store.Edit("1002", p => p.Level = 4);
-            string output = HostProcess.Run(server, "vk", WinLevelOne);
-            Assert.Contains("[VK] wall.post", output);
-            Assert.Contains("1200", output.Split('\n').First(l => l.Contains("[VK] wall.post")));
-            Assert.Contains("[Toast]", output);
-            Assert.Matches("friends .*1002:[^ ,;]+/4", output);
+            string app = HostProcess.Run(server, "vk", WinLevelOne);
+            using var pageServer = GameServerHost.Start();
+            string page = HostProcess.Run(pageServer, "vkweb", WinLevelOne.Prepend("wait 5").Prepend("send VKManager ReceiveUserId 1001").ToArray());
+            Assert.Contains("1200", app.Split('\n').First(l => l.Contains("[VK] wall.post")));
+            Assert.Contains("1200", page.Split('\n').First(l => l.Contains("[VK page] wall.post")));
+            Assert.All(new[] { app, page }, output => Assert.Contains("[Toast]", output));
+            Assert.Contains("coins 110;", page);
+            Assert.Matches("friends .*1002:[^ ,;]+/4", app);
         }
 
         [Fact]

@@ -182,10 +182,7 @@ namespace UnityEngine.Purchasing
             {
                 Product product = products.WithID(productId);
                 if (product == null)
-                {
-                    Debug.Log("[Store] unknown product " + productId);
-                    Engine.Later(() => listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable));
-                }
+                    Debug.Log("[Store] unknown product " + productId + ": no purchase started");
                 else if (!payNext)
                 {
                     Debug.Log("[Store] purchase declined " + product.definition.storeSpecificId);
