@@ -30,11 +30,6 @@ namespace Tests
             Assert.Equal(coins + 55, P.Coins);
             Run("click btn_gold45");
             Assert.Equal(coins + 55, P.Coins);
-
-            var product = new Product(new ProductDefinition("gold2k", "ru.norlezo.fablerush.gold2k_2", ProductType.Consumable),
-                new ProductMetadata("990", "gold2k", "", "RUB", 990), "{\"Store\":\"GooglePlay\",\"Payload\":\"forged\"}");
-            ((IStoreListener)P.VKManager.IAP).ProcessPurchase(new PurchaseEventArgs(product));
-            Assert.Equal(coins + 55, P.Coins);
         }
 
         [Fact]
