@@ -235,29 +235,8 @@ namespace UnityEngine
 
     public static class Random
     {
-        static uint s0, s1, s2, s3;
-        static Random() { InitState(Environment.TickCount); }
-
-        public static void InitState(int seed)
-        {
-            s0 = (uint)seed;
-            s1 = s0 * 1812433253u + 1;
-            s2 = s1 * 1812433253u + 1;
-            s3 = s2 * 1812433253u + 1;
-        }
-
-        static uint Next()
-        {
-            uint t = s0 ^ (s0 << 11);
-            s0 = s1; s1 = s2; s2 = s3;
-            return s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
-        }
-
-        // Both ends included.
-        public static float value => (Next() & 0x7FFFFF) / 8388607f;
-        public static float Range(float min, float max) => min + (max - min) * value;
+        public static float Range(float min, float max) => min + (max - min) * (float)System.Random.Shared.NextDouble();
         // The upper bound is excluded (equal bounds give min).
-        public static int Range(int min, int max) =>
-            min == max ? min : min < max ? min + (int)(Next() % (uint)(max - min)) : min - (int)(Next() % (uint)(min - max));
+        public static int Range(int min, int max) => System.Random.Shared.Next(min, max);
     }
 }
