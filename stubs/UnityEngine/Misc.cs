@@ -19,7 +19,6 @@ namespace UnityEngine
         internal static double t, ut;
         public static float time => (float)t;
         public static float unscaledTime => (float)ut;
-        public static float realtimeSinceStartup => (float)ut;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
@@ -41,7 +40,6 @@ namespace UnityEngine
 
         public static void Log(object message) => Write("", message);
         public static void Log(object message, Object context) => Write("", message);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
         public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogWarning(object message, Object context) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
@@ -62,15 +60,11 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
+        None = 0, Escape = 27, A = 97, D = 100,
     }
 
     public static class Input
     {
-        public static bool GetKey(KeyCode key) => Engine.keysDown.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Engine.keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => Engine.keysUp.Contains(key);
         public static Vector3 mousePosition => Engine.MousePosition;
@@ -81,27 +75,21 @@ namespace UnityEngine
         static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
 
         public static int GetInt(string key, int defaultValue = 0) => prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => prefs[key] = value;
-        public static void SetFloat(string key, float value) => prefs[key] = value;
         public static void SetString(string key, string value) => prefs[key] = value;
         public static bool HasKey(string key) => prefs.ContainsKey(key);
         public static void DeleteKey(string key) => prefs.Remove(key);
-        public static void DeleteAll() => prefs.Clear();
-        public static void Save() { }
     }
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
+        OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WebGLPlayer = 17,
     }
 
     public enum SystemLanguage
     {
-        Chinese = 6, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Polish = 27,
-        Portuguese = 28, Russian = 30, Spanish = 34, Turkish = 37, Ukrainian = 38, Unknown = 42,
+        English = 10, Russian = 30,
     }
 
     public static class Application
@@ -110,7 +98,6 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static string bundleIdentifier => "com.example.match3map";
-        public static bool isEditor => false;
         public static string loadedLevelName => Engine.sceneName;
         public static SystemLanguage systemLanguage
         {
@@ -196,7 +183,6 @@ namespace UnityEngine
     {
         public int cullingMask { get; set; } = -1;
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
 
         public static Camera main
         {
@@ -231,9 +217,6 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
-
         public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) Debug.LogWarning("PlayOneShot was called with a null AudioClip.");
@@ -259,7 +242,6 @@ namespace UnityEngine
         Material _material;
         public bool enabled { get; set; } = true;
         public Material material { get => _material ??= new Material(); set => _material = value; }
-        public Material[] materials { get => new[] { material }; set => material = value.FirstOrDefault(); }
     }
 
     public class MeshRenderer : Renderer { }
