@@ -14,7 +14,6 @@ namespace UnityEngine
         public Transform transform => _go?.transform;
         public override string name { get => _go != null ? _go.name : base.name; set { if (_go != null) _go.name = value; else base.name = value; } }
         public string tag { get => _go.tag; set => _go.tag = value; }
-        public bool CompareTag(string tag) => _go.CompareTag(tag);
 
         public T GetComponent<T>() => _go.GetComponent<T>();
         public Component GetComponent(Type type) => _go.GetComponent(type);
@@ -29,7 +28,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         internal bool _enabled = true, awoken, live, queued, started;
-        internal Action updateFn, lateFn;
+        internal Action updateFn;
 
         public bool enabled
         {
@@ -49,7 +48,6 @@ namespace UnityEngine
         internal void Bind()
         {
             updateFn = Fn("Update");
-            lateFn = Fn("LateUpdate");
         }
 
         Action Fn(string message)

@@ -103,9 +103,6 @@ namespace UnityEngine
                     if (!co.done && co.waitingOn == null && co.frame < Time.frameCount && Time.t + 1e-6 >= co.resumeAt) Advance(co);
                 coroutines.RemoveAll(co => co.done);
 
-                foreach (Behaviour b in behaviours.ToArray())
-                    if (b.live && b.started && b.lateFn != null) Safe(b.lateFn);
-
                 for (int i = 0; i < doomed.Count; i++) DestroyNow(doomed[i]);
                 doomed.Clear();
                 if (pendingScene != null)
