@@ -23,9 +23,7 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) => Engine.StopCoroutines(co => ReferenceEquals(co.owner, this) && co.name == methodName);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(co => ReferenceEquals(co.owner, this) && co.routine == routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(co => co == routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(co => ReferenceEquals(co.owner, this));
 
         public static void print(object message) => Debug.Log(message);
     }

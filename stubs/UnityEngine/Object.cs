@@ -17,7 +17,6 @@ namespace UnityEngine
         string _name = "";
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => id;
         public override string ToString() => this ? name + " (" + GetType().FullName + ")" : "null";
         public override bool Equals(object o) => ReferenceEquals(this, o) || (o == null && !this);
         public override int GetHashCode() => id;
@@ -136,10 +135,7 @@ namespace UnityEngine
         }
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => Activator.CreateInstance<T>();
-    }
+    public class ScriptableObject : Object { }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
