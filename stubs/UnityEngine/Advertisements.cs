@@ -18,8 +18,6 @@ namespace UnityEngine.Advertisements
         public static ShowResult NextResult { get; set; } = ShowResult.Finished;
 
         public static bool IsReady() => true;
-        public static bool IsReady(string placementId) => true;
-        public static void Show() => Show(null, null);
         public static void Show(string placementId) => Show(placementId, null);
 
         public static void Show(string placementId, ShowOptions options)

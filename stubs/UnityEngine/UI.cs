@@ -7,13 +7,10 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase
     {
         internal List<Delegate> calls = new List<Delegate>();
-
-        public void RemoveAllListeners() => calls.Clear();
 
         // A copy for a clone: listeners on objects of the cloned hierarchy move to their counterparts.
         internal UnityEventBase CloneWith(Func<object, object> remap)
@@ -28,20 +25,9 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void Invoke()
         {
             foreach (UnityAction a in calls.ToArray()) a();
-        }
-    }
-
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-        public void Invoke(T0 arg0)
-        {
-            foreach (UnityAction<T0> a in calls.ToArray()) a(arg0);
         }
     }
 }
@@ -66,7 +52,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text { get; set; } = "";
-        public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
     }
 
@@ -96,7 +81,6 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         float min, max = 1f, current;
-        public float minValue { get => min; set { min = value; this.value = current; } }
         public float maxValue { get => max; set { max = value; this.value = current; } }
         public float value { get => current; set => current = Mathf.Clamp(value, min, max); }
     }
