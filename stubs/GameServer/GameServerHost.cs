@@ -1,12 +1,8 @@
 // Stand-in for the game's REST server (/api/Players/...) and for OK's REST API (/fb.do); the real
 // services are not reachable here. Answers with the JSON shapes the client parses.
 using System;
-using System.Buffers.Binary;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
@@ -31,7 +27,6 @@ public sealed class GameServerHost : IAsyncDisposable, IDisposable
     const string DateFormat = "yyyy-MM-dd'T'HH:mm:ss.fff'Z'";
     static readonly JsonSerializerOptions JsonOpts = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     static readonly string[] Content = { "Experience", "Inventory", "InventoryMenu", "ItemShopping", "Achievements", "Actions", "NPC", "QuestPrize", "Quests", "Games" };
-    static readonly ConcurrentDictionary<int, byte[]> Pngs = new();
 
     readonly WebApplication _app;
     bool _stopped;
@@ -205,7 +200,7 @@ public sealed class GameServerHost : IAsyncDisposable, IDisposable
             return true;
         });
 
-        app.MapGet("/photo/{name}", (string name) => Results.Bytes(Pngs.GetOrAdd(PhotoSize(name), BlankPng), "image/png"));
+        app.MapGet("/photo/{name}", () => Results.Bytes(Array.Empty<byte>(), "image/png"));
         app.MapGet("/fb.do", (HttpRequest r) => OkApi(r, store.Social["ok"]));
     }
 
@@ -289,54 +284,4 @@ public sealed class GameServerHost : IAsyncDisposable, IDisposable
 
     static string Absolute(string origin, string path) =>
         path.Contains("://") ? path : origin + path.TrimStart('/');
-
-    // "1001_100.png" -> 100 pixels square; no number -> 100.
-    static int PhotoSize(string name)
-    {
-        string stem = Path.GetFileNameWithoutExtension(name);
-        int under = stem.LastIndexOf('_');
-        return under >= 0 && int.TryParse(stem[(under + 1)..], out int n) && n > 0 ? Math.Min(n, 256) : 100;
-    }
-
-    // A white, opaque RGBA PNG of size x size.
-    static byte[] BlankPng(int size)
-    {
-        int stride = size * 4 + 1;
-        var raw = new byte[stride * size];
-        Array.Fill(raw, (byte)255);
-        for (int y = 0; y < size; y++)
-            raw[y * stride] = 0; // filter: none
-        var idat = new MemoryStream();
-        using (var z = new ZLibStream(idat, CompressionLevel.Optimal, true))
-            z.Write(raw);
-        var ihdr = new byte[13];
-        BinaryPrimitives.WriteInt32BigEndian(ihdr, size);
-        BinaryPrimitives.WriteInt32BigEndian(ihdr.AsSpan(4), size);
-        ihdr[8] = 8; // bit depth
-        ihdr[9] = 6; // RGBA
-        var png = new MemoryStream();
-        png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-        Chunk(png, "IHDR", ihdr);
-        Chunk(png, "IDAT", idat.ToArray());
-        Chunk(png, "IEND", Array.Empty<byte>());
-        return png.ToArray();
-    }
-
-    static void Chunk(Stream s, string type, byte[] data)
-    {
-        var buf = new byte[4];
-        BinaryPrimitives.WriteInt32BigEndian(buf, data.Length);
-        s.Write(buf);
-        byte[] body = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-        s.Write(body);
-        uint crc = 0xFFFFFFFF;
-        foreach (byte b in body)
-        {
-            crc ^= b;
-            for (int k = 0; k < 8; k++)
-                crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-        }
-        BinaryPrimitives.WriteUInt32BigEndian(buf, ~crc);
-        s.Write(buf);
-    }
 }

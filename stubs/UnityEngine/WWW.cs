@@ -26,7 +26,6 @@ namespace UnityEngine
         }
 
         public string url { get; }
-        public bool isDone { get { Wait(); return true; } }
         public byte[] bytes { get { Wait(); return _bytes; } }
         public string text => Encoding.UTF8.GetString(bytes);
         public string error { get { Wait(); return _error; } }
@@ -54,15 +53,10 @@ namespace UnityEngine
             }
         }
 
-        // No decoding here: the texture takes the PNG's size and the URL as its name.
+        // No decoding here: the texture stays blank, at its own size, and takes the URL as its name.
         public void LoadImageIntoTexture(Texture2D texture)
         {
-            byte[] b = bytes;
-            if (b.Length >= 24 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G')
-            {
-                texture.width = b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19];
-                texture.height = b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23];
-            }
+            Wait();
             texture.name = url;
         }
 
