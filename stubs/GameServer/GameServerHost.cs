@@ -45,9 +45,9 @@ public sealed class GameServerHost : IAsyncDisposable, IDisposable
     }
 
     /// <summary>Starts listening on 127.0.0.1 (port 0: a free port) and returns once it accepts requests.</summary>
-    public static GameServerHost Start(int port = 0, ServerStore store = null)
+    public static GameServerHost Start(int port = 0)
     {
-        store ??= new ServerStore();
+        var store = new ServerStore();
         var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
         builder.Logging.ClearProviders();
         builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));

@@ -41,10 +41,10 @@ public sealed class ServerStore
     public JsonObject Data { get; }
     public JsonObject Social { get; }
 
-    public ServerStore(string dataPath = null, string socialPath = null)
+    public ServerStore()
     {
-        Data = JsonNode.Parse(File.ReadAllText(dataPath ?? Path.Combine(AppContext.BaseDirectory, "data.json"))).AsObject();
-        Social = JsonNode.Parse(File.ReadAllText(socialPath ?? Path.Combine(AppContext.BaseDirectory, "social.json"))).AsObject();
+        Data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json"))).AsObject();
+        Social = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "social.json"))).AsObject();
     }
 
     public bool Exists(string id) { lock (_lock) return _players.ContainsKey(id); }
@@ -94,15 +94,6 @@ public sealed class ServerStore
             edit(_players[id]);
         }
     }
-
-    public int GetQuantity(string id, int inventoryId) =>
-        Read(id, p => p.Inventory.TryGetValue(inventoryId, out int q) ? q : 0);
-
-    public void SetQuantity(string id, int inventoryId, int quantity) => Edit(id, p => p.Inventory[inventoryId] = quantity);
-
-    /// <summary>Ids of the items in data.json by their InvType name (e.g. "Coin").</summary>
-    public int ItemId(string invType) =>
-        (int)Data["Inventory"].AsArray().First(i => (string)i["InvType"] == invType)["Id"];
 
     public void SaveAchievement(string vkId, int achievementId, int quantity, bool done) => Edit(vkId, p =>
     {
