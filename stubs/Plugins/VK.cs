@@ -62,9 +62,6 @@ namespace com.playGenesis.VkUnityPlugin
 
     public class VkApi
     {
-        // Test hook: the user turns the next logins down (LoggedIn is still raised).
-        public static bool LoginRefused;
-
         public static VkApi VkApiInstance { get; } = new VkApi();
         public static VKToken CurrentToken { get; private set; } = new VKToken();
 
@@ -77,20 +74,13 @@ namespace com.playGenesis.VkUnityPlugin
         {
             PluginRunner.Later(() =>
             {
-                if (LoginRefused)
+                CurrentToken = new VKToken
                 {
-                    Debug.Log("[VK] login refused");
-                }
-                else
-                {
-                    CurrentToken = new VKToken
-                    {
-                        user_id = SocialData.Text(SocialData.Get("vk")["me"]["id"]),
-                        access_token = Guid.NewGuid().ToString("N")
-                    };
-                    IsUserLoggedIn = true;
-                    Debug.Log("[VK] login " + CurrentToken.user_id);
-                }
+                    user_id = SocialData.Text(SocialData.Get("vk")["me"]["id"]),
+                    access_token = Guid.NewGuid().ToString("N")
+                };
+                IsUserLoggedIn = true;
+                Debug.Log("[VK] login " + CurrentToken.user_id);
                 LoggedIn?.Invoke();
             });
         }
