@@ -23,8 +23,7 @@ namespace UnityEngine.Purchasing
     public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled,
-        PaymentDeclined, DuplicateTransaction, Unknown,
+        ProductUnavailable, PaymentDeclined,
     }
 
     public interface IStoreListener
@@ -79,11 +78,10 @@ namespace UnityEngine.Purchasing
 
     public class Product
     {
-        public Product(ProductDefinition definition, ProductMetadata metadata, string receipt = null)
+        public Product(ProductDefinition definition, ProductMetadata metadata)
         {
             this.definition = definition;
             this.metadata = metadata;
-            this.receipt = receipt;
         }
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; }
