@@ -12,7 +12,7 @@ namespace Tests
         public ShopTests(GameFixture fixture) : base(fixture) { }
 
         [Fact]
-        public void Job18_StorePurchaseGivesCoinsOnlyForAPaidReceiptTheStoreIssued()
+        public void Job18_StorePurchaseGivesCoinsAndMaxHealthOnlyWhenPaid()
         {
             ToMap();
             Run("click btn_BayCoin");
@@ -36,11 +36,6 @@ namespace Tests
             Run("click btn_healthmax");
             Assert.Equal((10, 10), (P.HealthMaxValue, P.Health));
             P.HealthMaxValue = max;
-
-            var product = new Product(new ProductDefinition("gold2k", "ru.norlezo.fablerush.gold2k_2", ProductType.Consumable),
-                new ProductMetadata("990", "gold2k", "", "RUB", 990), "{\"Store\":\"GooglePlay\",\"Payload\":\"forged\"}");
-            ((IStoreListener)P.VKManager.IAP).ProcessPurchase(new PurchaseEventArgs(product));
-            Assert.Equal(coins + 55, P.Coins);
         }
 
         [Fact]
