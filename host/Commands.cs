@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TouchScript.Gestures;
 
@@ -29,6 +30,10 @@ namespace Host
                 case "send": Find(w[1]).SendMessage(w[2], w.Length > 3 ? string.Join(" ", w.Skip(3)) : null); break;
                 case "win": JMFUtils.wc.EndGame(true, int.Parse(w[1]), int.Parse(w[2])); break;
                 case "lose": JMFUtils.wc.EndGame(false, 0, 0); break;
+                case "scene":
+                    if (!Engine.HasScene(w[1])) throw new ArgumentException("no scene " + w[1]);
+                    SceneManager.LoadScene(w[1]);
+                    break;
                 case "quit": Engine.QuitRequested = true; return "";
                 default: return "unknown command: " + w[0];
             }
@@ -62,10 +67,13 @@ namespace Host
         {
             var p = Player.Instance;
             var sb = new StringBuilder();
-            sb.AppendLine($"scene {Application.loadedLevelName}; player {p.VKId} {p.Name}; level {p.Level}; health {p.Health}/{p.HealthMaxValue}; "
+            sb.AppendLine($"scene {Application.loadedLevelName}; player {p.VKId} {p.Name}; level {(p.Games == null ? 0 : p.Level)}; health {p.Health}/{p.HealthMaxValue}; "
                 + $"coins {(p.InventoryAll == null ? 0 : p.Coins)}; stars {(p.Games == null ? 0 : p.GetStars())}; "
                 + $"slots {string.Join(",", (p.InventorysMenu ?? new Player.InventoryMenu[0]).Where(m => m.GetInventory() != null).Select(m => m.Id + ":" + m.GetInventory().Type))}; "
                 + $"friends {string.Join(",", p.Friends.Select(f => f.VkId + ":" + f.First_Name + "/" + f.Level))}");
+            var wc = UnityEngine.Object.FindObjectOfType<WinningConditions>();
+            if (wc != null)
+                sb.AppendLine($"match {(wc.isTimerGame ? $"seconds {wc.timeLeft:0}" : $"moves {wc.movesLeft}")}; canMove {JMFUtils.gm.canMove}; canTimer {wc.canTimer}");
             foreach (var go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy))
             {
                 var parts = new StringBuilder();
@@ -73,7 +81,7 @@ namespace Host
                     switch (c)
                     {
                         case Text t: parts.Append($" text=\"{t.text}\""); break;
-                        case Image i: parts.Append($" sprite={i.sprite?.name} fill={i.fillAmount:0.###}"); break;
+                        case Image i: parts.Append($" sprite={i.sprite?.name} fill={i.fillAmount:0.###}{(i.color == Color.white ? "" : " color=" + i.color)}"); break;
                         case Button b: parts.Append(b.interactable ? " button" : " button(off)"); break;
                         case Slider s: parts.Append($" slider={s.value}/{s.maxValue}"); break;
                     }

@@ -31,6 +31,9 @@ namespace Host
             Engine.RegisterScene(Const.Scenes.Loading, () => PreLoad(plType));
             Engine.RegisterScene(Const.Scenes.Map, Map);
             for (int n = 1; n <= LevelCount; n++) Engine.RegisterScene(Const.Levels.Level_ + n, Level);
+            // One scene per tween test behaviour (TestingMaxTweens stops time, so none shares a scene).
+            foreach (var test in new[] { typeof(Testing243), typeof(TestingColorTweening), typeof(TestingIssue), typeof(TestingIssue2), typeof(TestingMaxTweens) })
+                Engine.RegisterScene(test.Name, () => Fill((MonoBehaviour)new GameObject(test.Name).AddComponent(test)));
         }
 
         static void PreLoad(Const.PlType plType)
@@ -82,6 +85,7 @@ namespace Host
                 icon.transform.localPosition = new Vector3(x, 0, 0);
                 icon.hero_Position = new Vector2(x, 60);
                 icon.Stars = new[] { Child("Star1", icon), Child("Star2", icon), Child("Star3", icon) };
+                foreach (var star in icon.Stars) star.SetActive(false);
                 game.LevelIcons[i] = Fill(icon);
             }
             var types = System.Enum.GetValues<Player.NPCType>().Where(t => t != Player.NPCType.None).ToArray();
@@ -117,6 +121,7 @@ namespace Host
             {
                 var slot = Make<InventoryMenuPrefab>("Slot_" + n, inventory);
                 slot.Number = n;
+                slot.Img_Border.SetActive(false);
                 Make<DropMe>("Drop", slot);
             }
             var fortune = MapPopup(game, Const.PopupType.Fortune, "btn_Fortune");
@@ -124,7 +129,7 @@ namespace Host
             Add<Fortune>(fortune.gameObject);
             Make<FlickerText>("lbl_Flicker").gameObject.AddComponent<Text>();
             foreach (var img in fortune.GetComponentsInChildren<Image>(true).Where(i => i.gameObject != fortune.gameObject && i.transform.parent == fortune.transform && i.GetComponent<Button>() == null))
-                Add<FortuneIcon>(img.gameObject);
+                Add<FortuneIcon>(img.gameObject).border.SetActive(false);
             Add<Achievements_Popup>(MapPopup(game, Const.PopupType.Achievements, "btn_Achievements").gameObject);
             var offer = Add<ActionPopup>(MapPopup(game, Const.PopupType.Bonus, "btn_Action").gameObject);
             offer.btn_Ok.gameObject.AddComponent<ButtonBuy>();
@@ -179,7 +184,7 @@ namespace Host
             tonemapping.enabled = false;
             Game current = Player.Instance.CurrentGame;
             var gm = Make<GameManager>("GameManager");
-            gm.animScript.dragon_anim = Engine.Prefab("Dragon", go => Add<Dragon_anim>(go));
+            gm.animScript.dragon_anim = Engine.Prefab("Dragon", go => Add<Dragon_anim>(go).fire.gameObject.SetActive(false));
             var wc = Make<WinningConditions>("WinningConditions");
             wc.isTimerGame = current.GType <= Game.GameType.ClearTime;
             wc.timeLeft = current.In;
@@ -190,6 +195,7 @@ namespace Host
             for (int i = 0; i < 5; i++)
             {
                 match.Skills[i] = Make<InventoryMenuPrefab>("Skill_" + (i + 1));
+                match.Skills[i].Img_Border.SetActive(false);
                 match.Skills[i].gameObject.AddComponent<Skill>();
             }
             Fill(match);

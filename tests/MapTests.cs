@@ -79,6 +79,7 @@ namespace Tests
             Assert.Equal("1200", popup.txt_Score.text);
             Assert.Equal(coins + (stored < 3 ? 3 * perStar : 0), P.Coins);
             Assert.Equal(3, game.Stars);
+            Assert.Equal(new[] { true, true, true, false, false, false }, StartGame.GetLvlPrefab(game).Stars.Concat(StartGame.GetLvlPrefab(P.Games[number]).Stars).Select(s => s.activeSelf));
             Assert.True(Fixture.Server.Store.Read(P.VKId, p => p.Games[game.Id].Done && p.Games[game.Id].Score == 1200));
             Assert.Equal(P.GetExp(), Text("Lbl_Exp"));
             float from = StartGame.GetLvlPrefab(game).hero_Position.x, to = StartGame.GetLvlPrefab(P.Games[number]).hero_Position.x;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -41,34 +40,37 @@ namespace Tests
         [Fact]
         public void Job24_TweenBehavioursRunPauseAndResume()
         {
-            var cube = Placeholder.Make<Testing243>("Testing243").cube1;
-            var color = Placeholder.Make<TestingColorTweening>("TestingColorTweening");
-            var issue = Placeholder.Make<TestingIssue>("TestingIssue");
-            var issue2 = Placeholder.Make<TestingIssue2>("TestingIssue2");
-            Engine.Run(1.5f);
-            Assert.Equal(new Vector3(0, 0, -10), cube.transform.localPosition);
+            Run("scene Testing243");
+            Engine.Run(0.5f);
+            Assert.Equal(new Vector3(0, 0, -10), Get<Testing243>("Testing243").cube1.transform.localPosition);
             Assert.Contains(Engine.Log, l => l.StartsWith("cube1 end pos:"));
+            Run("scene TestingColorTweening");
             Assert.Contains(Engine.Log, l => l.StartsWith("update:RGBA(0.000, 1.000, 0.000, 1.000) obj:2"));
-            Assert.Equal(Vector3.zero, issue.transform.localPosition);
-            Engine.PressKey(KeyCode.A);
-            Engine.Run(2.5f);
-            Assert.Equal(100 * Vector3.one, issue.transform.localPosition);
+
+            Run("scene TestingIssue");
+            var issue = Find("TestingIssue").transform;
+            Assert.Equal(Vector3.zero, issue.localPosition);
+            Run("key A");
+            Engine.Run(1.5f);
+            Assert.Equal(100 * Vector3.one, issue.localPosition);
+
+            Run("scene TestingIssue2");
             Engine.Run(15);
+            var issue2 = Get<TestingIssue2>("TestingIssue2");
             Assert.Equal(new Vector3(0, 0, 100), issue2.go.transform.localPosition);
             Assert.Equal(1.5f * Vector3.one, issue2.go2.transform.localScale);
 
-            var max = Placeholder.Make<TestingMaxTweens>("TestingMaxTweens");
             try
             {
-                Engine.Run(3);
+                Run("scene TestingMaxTweens");
+                Engine.Run(2);
                 Assert.Equal(0f, Time.timeScale);
                 Assert.Equal(20, Engine.Log.Count(l => l == "finishes Time:0"));
             }
             finally
             {
-                Object.Destroy(max);
-                Engine.Run(0.1f);
                 Time.timeScale = 1;
+                ToMap();
             }
         }
 

@@ -32,6 +32,7 @@ namespace UnityEngine
         static bool inFrame;
 
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
+        public static bool HasScene(string name) => scenes.ContainsKey(name);
         public static void RegisterPrefab(string path, GameObject prefab) => prefabs[path] = prefab;
 
         // Builds an asset: nothing created inside gets Awake/Start/Update or is found or destroyed by scenes.
