@@ -37,21 +37,21 @@ public class StartLoad : MonoBehaviour {
 		btnLang.onClick.AddListener (BtnLangOnClick);
 		Player.Instance.VKManager.InitAds ();
 
+		// Off a web page (device, Google Play, the VK app) purchases go through the store.
+		if (Application.platform != RuntimePlatform.WebGLPlayer)
+			Player.Instance.VKManager.InitIAP ();
+
 		switch (PlType) {
 		case Const.PlType.none:
-			Player.Instance.VKManager.InitIAP ();
 			Player.Instance.VKManager.StartLoadDataDevice ();
 			break;
 		case Const.PlType.gplay:
-			Player.Instance.VKManager.InitIAP ();
 			Player.Instance.VKManager.StartLoadDataGPlay ();
 			break;
 		case Const.PlType.vk:
 			// On the web page the page itself sends ReceiveUserId to VKManager.
-			if (Application.platform != RuntimePlatform.WebGLPlayer) {
-				Player.Instance.VKManager.InitIAP ();
+			if (Application.platform != RuntimePlatform.WebGLPlayer)
 				Player.Instance.VKManager.StartLoadDataVK (this);
-			}
 			break;
 		case Const.PlType.ok:
 			Player.Instance.OKManager = OKAPI;
