@@ -137,8 +137,7 @@ namespace Host
             var coins = MapPopup(game, Const.PopupType.BayCoin, "btn_BayCoin");
             foreach (var item in CoinPacks) BuyButton(coins, item);
             var health = MapPopup(game, Const.PopupType.Health, "btn_Health");
-            BuyButton(health, "healthmax");
-            BuyButton(health, "Hearth");
+            BuyButton(health, Application.platform == RuntimePlatform.WebGLPlayer ? "Hearth" : "healthmax");
             MapPopup(game, Const.PopupType.Options, "btn_Options");
 
             Make<UIMenu>("PlayerPanel");

@@ -28,10 +28,8 @@ namespace Tests
             Run("click btn_gold45");
             Assert.Equal(coins + 55, P.Coins);
 
-            int max = P.HealthMaxValue, log = Engine.Log.Count;
+            int max = P.HealthMaxValue;
             Run("click btn_Health");
-            Run("click btn_Hearth");
-            Assert.DoesNotContain(Engine.Log.Skip(log), l => l.Contains("Exception"));
             UnityPurchasing.TakeOnePayment();
             Run("click btn_healthmax");
             Assert.Equal((10, 10), (P.HealthMaxValue, P.Health));
