@@ -101,6 +101,7 @@ namespace Tests
         {
             StartLevel(1);
             int health = P.Health;
+            P.RestoreHealthValue = 3600; // no hourly refill falls inside the check
             Run("lose");
             Assert.Equal(health - 1, P.Health);
             Assert.Equal(L("level") + " 1", Get<LevelLosePrefab>("LevelLose(Clone)").Lbl_Name.text);
