@@ -7,9 +7,8 @@ public class ActionPrefab : MonoBehaviour {
 
 	public Text lblTime;
 
-	void OnEnable () {	
-		// Subscribes on every enable but unsubscribes only in OnDestroy, so each re-enable adds
-		// another subscription.
+	void Awake () {	
+		// Subscribes once and stays subscribed while hidden, so the next action shows it again.
 		Messenger.AddListener (Const.EventType.ChangeActionTime.ToString (), UpdateAction);
 	}
 

@@ -29,7 +29,7 @@ public class Dragon_anim : MonoBehaviour {
 	}
 
 	public void DestroyFire(){
-		Destroy (this);
+		Destroy (gameObject);
 	}
 		
 	IEnumerator Fire(){

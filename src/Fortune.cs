@@ -39,6 +39,7 @@ public class Fortune : MonoBehaviour
 	float _angle;
 	bool _break;
 	bool _down;
+	System.EventHandler<DaldeVan.Localization.ChangeEventType> _onChangeLanguage;
 
     /// <summary>
     /// Every reopen dims all eight prize icons and resets the arrow; the button is only enabled
@@ -80,10 +81,16 @@ public class Fortune : MonoBehaviour
         btn_zero.onClick.AddListener(OnClick);
 		_backgroundImage = GetComponent<UnityEngine.UI.Image>();
 		ChangeLocalization(Singleton<DaldeVan.Localization.LocalizationManager>.Instance.CurrentLocale);
-        Singleton<DaldeVan.Localization.LocalizationManager>.Instance.EventChangeLanguage += delegate(object sender, DaldeVan.Localization.ChangeEventType locInfo)
+        _onChangeLanguage = delegate(object sender, DaldeVan.Localization.ChangeEventType locInfo)
         {
             ChangeLocalization(locInfo.NewLanguage);
         };
+        Singleton<DaldeVan.Localization.LocalizationManager>.Instance.EventChangeLanguage += _onChangeLanguage;
+	}
+
+	private void OnDestroy()
+	{
+		Singleton<DaldeVan.Localization.LocalizationManager>.Instance.EventChangeLanguage -= _onChangeLanguage;
 	}
 
 	public void ChangeLocalization(string localization)
@@ -117,9 +124,9 @@ public class Fortune : MonoBehaviour
         Player.Instance.FortuneDate = System.DateTime.Now.AddDays(1.0d);
         Player.Instance.Update_FortuneTime();
 
-        // Unity's int Range excludes the upper bound, so this yields 1..99 and sector 8 gets 95 <
-        // x <= 99, four values.
-        _prizePercent = Random.Range(1, 100);
+        // Unity's int Range excludes the upper bound, so this yields 1..100 and sector 8 gets 95 <
+        // x <= 100, five values.
+        _prizePercent = Random.Range(1, 101);
         _sector = GetSector();
 		
         Player.InventoryType t = GetInvFromSector();
@@ -131,7 +138,8 @@ public class Fortune : MonoBehaviour
         var parameters = new Dictionary<string, object>();
         parameters.Add("PlayerId", Player.Instance.VKId);
         Analytics.CustomEvent(eventName, parameters);
-        Singleton<VKManager>.Instance.GAnalytics.LogEvent("Fortune", "Start", Player.Instance.VKId, 0L);
+        if (Singleton<VKManager>.Instance.GAnalytics != null)
+            Singleton<VKManager>.Instance.GAnalytics.LogEvent("Fortune", "Start", Player.Instance.VKId, 0L);
         
         StopCoroutine("Rotate");
         StartCoroutine(Rotate());
@@ -245,6 +253,8 @@ public class Fortune : MonoBehaviour
         {
             Singleton<VKManager>.Instance.GAnalytics.LogEvent("Fortune", "GetPrize", Player.Instance.VKId, _sector);
         }
+        // Shown once: a later close does not show or log this prize again.
+        _sector = 0;
     }
 
     /// <summary>

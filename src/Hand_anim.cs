@@ -53,10 +53,8 @@ public class Hand_anim : MonoBehaviour {
 
 		fraction = speed * Time.deltaTime;
 		this_Transform.localPosition = Vector3.Lerp (this_Transform.localPosition, new Vector3(sec_pos.x, sec_pos.y, -10), fraction);
-		// Signed differences are compared, so being past the target on both axes also counts as
-		// arrival.
-		if (this_Transform.localPosition.x - sec_pos.x < 0.1f)
-			if (this_Transform.localPosition.y - sec_pos.y < 0.1f)
+		if (Mathf.Abs (this_Transform.localPosition.x - sec_pos.x) < 0.1f)
+			if (Mathf.Abs (this_Transform.localPosition.y - sec_pos.y) < 0.1f)
 				_end = true;
 	}
 

@@ -36,6 +36,10 @@ public class NPCPrefab : MonoBehaviour {
     /// </summary>
     private bool _anim = true;
     /// <summary>
+    /// Запущенный цикл анимации
+    /// </summary>
+    private Coroutine _crtnAnim;
+    /// <summary>
     /// Состояние диалога
     /// </summary>
     private bool _isShowDlg = true;
@@ -118,10 +122,10 @@ public class NPCPrefab : MonoBehaviour {
     private void Update_PositionAndAnim()
     {         
         transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, -20);
-        // Setting _anim false first stops an older loop at its next check; the new loop sets it
-        // true at once, so both may run for one cycle.
+        // The older loop is stopped before the new one starts, so loops do not stack.
         _anim = false;
-        StartCoroutine(RandomTime_Animation());
+        if (_crtnAnim != null) StopCoroutine(_crtnAnim);
+        _crtnAnim = StartCoroutine(RandomTime_Animation());
     }
     /// <summary>
     /// Корутин обновления анимации нпс
@@ -239,7 +243,8 @@ public class NPCPrefab : MonoBehaviour {
         // Ends any loop still running before a new one starts, so returning into view does not
         // stack loops.
         _anim = false;
-        StartCoroutine(RandomTime_Animation());
+        if (_crtnAnim != null) StopCoroutine(_crtnAnim);
+        _crtnAnim = StartCoroutine(RandomTime_Animation());
     }
     /// <summary>
     /// Метод проверяет попадает ли нпс не в зону видимости

@@ -1082,9 +1082,8 @@ public class Player
     public AchievementPlayer PlAchv_GetActualOrNext(AchievementType type)
     {
         AchievementPlayer achvPl_Last = AchievementPlayerList.LastOrDefault(ld => ld.Achievement.AchievementType == type);
-        // The highest State across all achievement types, not only this type. Throws when
-        // AchievementList is empty.
-        int lastState = AchievementList.Max(m => m.State);
+        // The highest State of this type. Throws when AchievementList has none of this type.
+        int lastState = AchievementList.Where(w => w.AchievementType == type).Max(m => m.State);
 
         if (achvPl_Last == null)
         {

@@ -61,8 +61,8 @@ public class Skill : MonoBehaviour, IPointerClickHandler {
             // either way.
             if (InvMenuPref.InventoryMenu != null && InvMenuPref.InventoryMenu.GetInventory() != null)
                 InvMenuPref.Img_Border.SetActive(true);
-            // May store null for an empty slot, so the next click takes the pick branch again.
-            StartMatch.InvObjct = InvMenu.GetInventory(); //Иначе объект задаем
+            // May store null for an empty or unassigned slot, so the next click takes the pick branch again.
+            StartMatch.InvObjct = InvMenu != null ? InvMenu.GetInventory() : null; //Иначе объект задаем
             StartMatch.IsClickMenuSkill = true; //И оружие выбрано
             if (StartMatch.InvObjct != null && StartMatch.InvObjct.Type == Player.InventoryType.Dragon)
             {

@@ -38,10 +38,33 @@ namespace Tests
             int sector = Array.IndexOf(Prizes, gained[0]) + 1;
             Assert.InRange(Find("arrow").transform.eulerAngles.z, (sector - 1) * 45f, sector * 45f);
             var icon = Find("Popup_Fortune").GetComponent<Fortune>();
-            var won = new[] { icon.Hand, icon.Club, icon.Stick, icon.Bomb, icon.Dragon, icon.Glowworm, icon.TimeAmulet, icon.MovieAmulet }[sector - 1];
+            var icons = new[] { icon.Hand, icon.Club, icon.Stick, icon.Bomb, icon.Dragon, icon.Glowworm, icon.TimeAmulet, icon.MovieAmulet };
+            var won = icons[sector - 1];
             Assert.True(won.GetComponent<FortuneIcon>().border.activeSelf);
             Assert.Matches("^23:5\\d:\\d\\d$", Text("lbl_Start"));
             Assert.True(Fixture.Server.Store.Read(P.VKId, p => p.Inventory[P.GetInventoryObject(gained[0]).Id] == before[sector - 1] + 1));
+
+            // Closed and opened again, the wheel neither shows nor logs the old prize a second time.
+            int logged = Engine.Log.Count(l => l.Contains("FortuneGetPrize"));
+            icon.GetComponent<Popup>().Hide();
+            Run("click btn_Fortune");
+            icon.GetComponent<Popup>().Hide();
+            Assert.Equal(0.5f, won.color.a);
+            Assert.Equal(logged, Engine.Log.Count(l => l.Contains("FortuneGetPrize")));
+
+            // The next day's spin runs to its prize without Google Analytics too.
+            P.FortuneDate = DateTime.Now.AddDays(-1);
+            P.Update_FortuneTime();
+            Run("click btn_Fortune");
+            var analytics = VKManager.Instance.GAnalytics;
+            VKManager.Instance.GAnalytics = null;
+            try
+            {
+                Run("click btn_zero");
+                Engine.Run(30);
+            }
+            finally { VKManager.Instance.GAnalytics = analytics; }
+            Assert.Single(icons, i => i.color.a == 1f);
         }
 
         [Fact]
@@ -76,6 +99,7 @@ namespace Tests
         {
             var list = P.AchievementPlayerList;
             var saved = list.ToList();
+            var stages = P.AchievementList.ToList();
             try
             {
                 list.RemoveAll(a => a.Achievement.AchievementType == AchievementType.DestroyFiveCube);
@@ -90,11 +114,21 @@ namespace Tests
                 var third = P.PlAchv_GetActualOrNext(AchievementType.DestroyFiveCube);
                 third.Done = true;
                 Assert.Same(third, P.PlAchv_GetActualOrNext(AchievementType.DestroyFiveCube));
+
+                // A type with two stages ends at its second, while other types have a third.
+                list.RemoveAll(a => a.Achievement.AchievementType == AchievementType.DestroyFiveCube);
+                P.AchievementList.Remove(third.Achievement);
+                P.PlAchv_GetActualOrNext(AchievementType.DestroyFiveCube).Done = true;
+                var last = P.PlAchv_GetActualOrNext(AchievementType.DestroyFiveCube);
+                last.Done = true;
+                Assert.Same(last, P.PlAchv_GetActualOrNext(AchievementType.DestroyFiveCube));
             }
             finally
             {
                 list.Clear();
                 list.AddRange(saved);
+                P.AchievementList.Clear();
+                P.AchievementList.AddRange(stages);
             }
         }
 

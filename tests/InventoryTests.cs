@@ -98,14 +98,28 @@ namespace Tests
             Assert.True(dragonObject == null);
             Assert.False(Find("Skill_1").transform.Find("Img_Border").gameObject.activeSelf);
 
+            var unassigned = Find("Skill_2").GetComponent<InventoryMenuPrefab>();
+            unassigned.Number = 0;
+            UnityEngine.Object.Instantiate(unassigned.gameObject, unassigned.transform.parent).name = "Skill_Unassigned";
+            Engine.Run(0.1f);
+            Run("click Skill_Unassigned");
+            Assert.Null(StartMatch.InvObjct);
+            Assert.True(StartMatch.IsClickMenuSkill);
+            Run("click Skill_1");
+            var fired = StartMatch.Dragon_anim.gameObject;
+            StartMatch.Dragon_anim.DestroyFire();
+            Engine.Run(0.1f);
+            Assert.True(fired == null);
+
             Get<Glowworm_anim>("Glowworm").SetParameters();
             var glowworms = System.Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "Glowworm_pref(Clone)");
             Assert.Equal(20, glowworms.Length);
             Assert.All(glowworms, t => Assert.Equal(50f, t.localPosition.magnitude, 2));
             var hand = Get<Hand_anim>("Hand");
-            hand.StartCoroutine(hand.StartAnim(new Vector3(-5, -5, 0)));
-            Engine.Run(0.1f);
+            hand.StartCoroutine(hand.StartAnim(new Vector3(5, 5, 0)));
+            Engine.Run(1.5f);
             Assert.False(JMFUtils.gm.checkedPossibleMove);
+            Assert.InRange(hand.transform.localPosition.x, 4f, 5f);
             Engine.Run(5);
             Assert.True(JMFUtils.gm.checkedPossibleMove);
             Assert.Null(Find("Hand"));

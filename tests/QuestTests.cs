@@ -89,6 +89,27 @@ namespace Tests
         }
 
         [Fact]
+        public void NpcComingBackIntoViewKeepsOneIdleLoop()
+        {
+            ToMap();
+            var npc = Object.FindObjectsOfType<NPCPrefab>().First(n => n.Npc != null && n.Npc.IsActive);
+            var clip = npc.GetComponent<GAF.Core.GAFBakedMovieClip>();
+            for (int i = 0; i < 2; i++)
+            {
+                npc.SendMessage("OnBecameInvisible");
+                npc.SendMessage("OnBecameVisible");
+            }
+            var starts = new System.Collections.Generic.List<float>();
+            for (bool playing = clip.isPlaying; starts.Count < 6; playing = clip.isPlaying)
+            {
+                Engine.Run(1f / 60);
+                if (clip.isPlaying && !playing) starts.Add(Time.time);
+            }
+            // One loop waits 2-5 s, then plays for 3 s before the next start.
+            Assert.All(starts.Zip(starts.Skip(1)), s => Assert.InRange(s.Second - s.First, 4.95f, 8.05f));
+        }
+
+        [Fact]
         public void NpcNextQuestAndActiveFollowTheQuestsAndTheirGames()
         {
             Game closed = P.Games[14];
