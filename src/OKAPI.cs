@@ -7,14 +7,19 @@ using System.Text;
 
 public class OKAPI : OdnoklassnikiWebplayerAPI {
 	
-	static readonly OKAPI _instance = new OKAPI();
+	static OKAPI _instance;
 	
 	protected OKAPI() {
 	}
 	
+	// The one on the scene: the page's callbacks reach it, and it runs the coroutines.
 	public static OKAPI Instance
 	{
-		get {return _instance;}
+		get {
+			if (_instance == null)
+				_instance = FindObjectOfType<OKAPI> ();
+			return _instance;
+		}
 	}
 
 	string session_key = string.Empty;
@@ -163,7 +168,7 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 					"]"+
 				"}"+
 			"]}, false);";
-			Application.ExternalCall(fapi);
+			Application.ExternalEval(fapi);
 	}
 	
 	IEnumerator WaitForRequest(WWW www)  {
@@ -209,6 +214,8 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 			string prms = StringDictionaryToHTML (par);
 			WWW wwwUG = new WWW (ok_api + prms);
 			StartCoroutine (WaitForUsersGetInfo (wwwUG));
+		} else {
+			Debug.LogError (www.error + "\n" + www.url + "\n" + wwwST.error + "\n" + wwwST.url);
 		}
 
 	}
@@ -333,10 +340,10 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 		bool isGif = url.EndsWith(".gif");
 		if(www.error == null)
 		{
-			Texture2D img = new Texture2D(28, 28);
+			Texture2D img = new Texture2D(50, 50);
 			Vector2 pivotVec = new Vector2(0.5f, 0.5f);
 			if (!isGif) {www.LoadImageIntoTexture (img);}
-			Player.Instance.Sprite_50 = Sprite.Create(isGif ? Img_OK : img, new Rect(0, 0, 28, 28), pivotVec);
+			Player.Instance.Sprite_50 = Sprite.Create(isGif ? Img_OK : img, new Rect(0, 0, 50, 50), pivotVec);
 		}
 		yield break;
 	}

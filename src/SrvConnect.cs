@@ -71,7 +71,7 @@ public class SrvConnect : Singleton<SrvConnect>
 			Debug.LogError (www_PlAchv.error + "\n" + www_PlAchv.url);
 			Debug.LogError (www_PlRqst.error + "\n" + www_PlRqst.url);
 			Debug.LogError (www_Actn.error + "\n" + www_Actn.url);
-			yield return null;
+			yield break;
 		}
 
 		string jsonBegin = "{ \"Items\": ";
@@ -240,7 +240,7 @@ public class SrvConnect : Singleton<SrvConnect>
 			Debug.LogError (www_GmsPl.error + "\n" + www_GmsPl.url);
 			Debug.LogError (www_GmTopPl.error + "\n" + www_GmTopPl.url);
             Debug.LogError(www_FrPlLvl.error + "\n" + www_FrPlLvl.url);
-            yield return null;
+            yield break;
 		}
 
 		JSONNode jsonDataNPC = JSON.Parse (www_NPC.text);
@@ -588,6 +588,7 @@ public class SrvConnect : Singleton<SrvConnect>
 		else {
 			Debug.LogError (www.error + "\n" + www.url);
 		}
+		www.Dispose ();
 	}
 	#endregion
 

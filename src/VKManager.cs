@@ -238,12 +238,14 @@ public class VKManager : Singleton<VKManager> {
         Analytics.CustomEvent(eventName, parameters);
         VKManager.Instance.GAnalytics.LogEvent ("Global", "StartGame", Player.Instance.VKId, (int)Player.Instance.SocialType);
 
-        NextLoadStep();
+        // The VK app loads the player once users.get has answered with its id (OnGetUserComplete).
+        if (Player.Instance.SocialType != Const.PlType.vk)
+            NextLoadStep();
     }
 
     public void ReceiveUserId(string id) {
         Player.Instance.VKId = id;
-        VK.Core.JSCore.Api("users.get", "user_ids="+Player.Instance.VKId, "ReceiveProfileInfo");
+        VK.Core.JSCore.Api("users.get", "user_ids="+Player.Instance.VKId+"&fields=photo_50,photo_100", "ReceiveProfileInfo");
 	}
 
     public void ReceiveProfileInfo(string data) {
@@ -344,18 +346,18 @@ public class VKManager : Singleton<VKManager> {
             case Const.PlType.vk:
                 // On the web page there is no api: the page's JS API posts and answers ReceivePost.
                 if (api == null) {
-                    VK.Core.JSCore.Api("wall.post", "owner_id=" + Player.Instance.VKId + "&message=" + msg + "&attachments=" + attach, "ReceivePost");
+                    VK.Core.JSCore.Api("wall.post", "owner_id=" + Player.Instance.VKId + "&message=" + Uri.EscapeDataString(msg) + "&attachments=" + Uri.EscapeDataString(attach), "ReceivePost");
                     break;
                 }
 
                 VKRequest request = new VKRequest {
                     url = "wall.post?owner_id=" + VkApi.CurrentToken.user_id
-                        + "&message=" + msg
+                        + "&message=" + Uri.EscapeDataString(msg)
                         + "&access_token=" + VkApi.CurrentToken.access_token
-                        + "&attachments=" + attach,
+                        + "&attachments=" + Uri.EscapeDataString(attach),
                     CallBackFunction = delegate (VKRequest rq) {
                         var response = (Dictionary<string, object>) MiniJSON.Json.Deserialize (rq.response);
-                        var respP = (Dictionary<string, object>)response["response"];
+                        var respP = response.ContainsKey("response") ? (Dictionary<string, object>)response["response"] : null;
 
                         if(CallBackFunction != null)
                             CallBackFunction(rq);
@@ -440,7 +442,7 @@ public class VKManager : Singleton<VKManager> {
 			Player.Instance.MapXPosition = jsonData["MapXPosition"].AsFloat;
             Player.Instance.FirstLoad = jsonData["FirstLoad"].AsBool;
 
-            Player.Instance.OffsetHours = DateTime.Now.Hour - Player.Instance.CurrentServerDate.Hour;
+            Player.Instance.OffsetHours = (int)Math.Round((DateTime.Now - Player.Instance.CurrentServerDate).TotalHours);
 
             string topPl = Player.Instance.GetTopPlayersIds();
             topPl += topPl.Length > 0 ? "," : string.Empty;
@@ -467,6 +469,11 @@ public class VKManager : Singleton<VKManager> {
                 List<VKUser> lclUsers = new List<VKUser>();
                 OnGetPlayersProfile(lclUsers);
             }
+        }
+        else {
+            Debug.LogError(www.error + "\n" + www.url + "\n" + wwwST.error + "\n" + wwwST.url);
+            www.Dispose();
+            wwwST.Dispose();
         }
     }
 
@@ -599,12 +606,12 @@ public class VKManager : Singleton<VKManager> {
         yield return www;
 
         if (www.error == null) {
-            Texture2D tmpLoadTexture2D = new Texture2D(28, 28);
+            Texture2D tmpLoadTexture2D = new Texture2D(50, 50);
             www.LoadImageIntoTexture(tmpLoadTexture2D);
             
             Vector2 pivot = new Vector2(0.5f, 0.5f);
 
-            Player.Instance.Sprite_50 = Sprite.Create(tmpLoadTexture2D, new Rect(0.0f, 0.0f, 28.0f, 28.0f), pivot);
+            Player.Instance.Sprite_50 = Sprite.Create(tmpLoadTexture2D, new Rect(0.0f, 0.0f, 50.0f, 50.0f), pivot);
         }
 
         if (www != null) {

@@ -31,6 +31,31 @@ namespace Tests
             Assert.Equal(Const.Scenes.Map, Application.loadedLevelName);
             Assert.Same(P.Games[0], Get<LevelIconPrefab>("LevelIcon_1").Game);
         }
+
+        [Fact]
+        public void Job01_ALoadThatCannotReachTheServerStopsAndLogsIt()
+        {
+            var exp = P.Exp;
+            var games = P.Games;
+            int actions = P.ActionList.Count, logged = Engine.Log.Count;
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/api/Players");
+            try
+            {
+                P.SrvConnect.StartCoroutine(P.SrvConnect.LoadPlayer());
+                Engine.Run(1);
+            }
+            finally { System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", Fixture.Server.PlayersUrl); }
+            Assert.DoesNotContain(Engine.Log.Skip(logged), l => l.Contains("Exception"));
+            Assert.Same(exp, P.Exp);
+            Assert.Same(games, P.Games);
+            Assert.Equal(actions, P.ActionList.Count);
+
+            var server = GameServerHost.Start();
+            server.Stop();
+            string output = HostProcess.Run(server, "none");
+            Assert.Matches("Error: .*\n.*/GetOrCreatePlayer/", output);
+            Assert.DoesNotContain("---Complete", output);
+        }
     }
 
     public class SignInTests
@@ -41,6 +66,7 @@ namespace Tests
             using var server = GameServerHost.Start();
             string output = HostProcess.Run(server, "vk", "show");
             Assert.Contains("player 1001 ", output);
+            Assert.Single(output.Split('\n'), l => l.TrimEnd() == "WaitForRequest");
             Assert.Matches("friends .*1002:[^ ,;]+", output);
             Assert.True(server.Store.Exists("1001"));
         }
