@@ -100,11 +100,13 @@ namespace Tests
                 npc.SendMessage("OnBecameVisible");
             }
             var starts = new System.Collections.Generic.List<float>();
-            for (bool playing = clip.isPlaying; starts.Count < 6; playing = clip.isPlaying)
+            for (int frame = 0; frame < 60 * 60; frame++)
             {
+                bool playing = clip.isPlaying;
                 Engine.Run(1f / 60);
                 if (clip.isPlaying && !playing) starts.Add(Time.time);
             }
+            Assert.True(starts.Count >= 6);
             // One loop waits 2-5 s, then plays for 3 s before the next start.
             Assert.All(starts.Zip(starts.Skip(1)), s => Assert.InRange(s.Second - s.First, 4.95f, 8.05f));
         }
