@@ -26,11 +26,8 @@ public class Game
     private readonly string[] _panelsPl = { "dec_cell_0", "dec_cell_1", "dec_cell_2" };
     private readonly string[] _movesPl = { "dec_step_0", "dec_step_1", "dec_step_2" };
 
-    static Dictionary<string, int> wq;
-
     public Game()
     {
-        return;
     }
 
     /// <summary>

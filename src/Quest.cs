@@ -68,7 +68,6 @@ public class Quest
         public int Amount;
         public Player.InventoryType Type;
 
-        static Dictionary<string, int> xj;
         public QuestPrize() { }
 
         public QuestPrize(int Experience, int Amount, Player.InventoryType Type)
