@@ -28,9 +28,7 @@ public class Const {
 	public class Web{
 		public static string UrlServer {
 			get {
-				string url = string.Empty;
-				url = Environment.GetEnvironmentVariable ("GAME_SERVER_URL") ?? "http://game-server.example:49863/api/Players";
-				return url;
+				return Environment.GetEnvironmentVariable ("GAME_SERVER_URL") ?? "http://game-server.example:49863/api/Players";
 			}
 		}
 

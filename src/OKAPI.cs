@@ -89,7 +89,7 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 		Debug.Log ("Load OnGetUser");
 		Debug.Log("*** APIMethodCallback: " + param);
 		Player.Instance.LoadUIManager.UpStep ();
-		string response = UpStringResponse (Convert.ToString ("[" + param + "]"));
+		string response = UpStringResponse ("[" + param + "]");
 		IDictionary jsonObj = (IDictionary)Json.Deserialize (response);
 		IList results = (IList)jsonObj ["response"];
 		foreach(IDictionary result in results){
@@ -199,18 +199,14 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 			string topPl = Player.Instance.GetTopPlayersIds ();
 			topPl += topPl.Length > 0 ? "," : string.Empty;
 			string frApp = Player.Instance.GetFriendsAppIds ();
-			string sk = string.Empty;
-			string ssk = string.Empty;
-			sk = session_key;
-			ssk = session_secret_key;
 			Dictionary<string, string> par = new Dictionary<string, string>(){{ "application_key", application_key}, 
 				{ "method", "users.getInfo" },
 				{ "format", "json" },
 				{ "fields", "uid,first_name,last_name,pic50x50,pic128x128" },
-				{ "session_key",  sk},
+				{ "session_key",  session_key},
 				{ "uids",  String.Concat(Player.Instance.VKId, ",",topPl, frApp)}
 			};
-			par.Add ("sig", MD5Hash.GetMD5FromParams (par, ssk));
+			par.Add ("sig", MD5Hash.GetMD5FromParams (par, session_secret_key));
 			string prms = StringDictionaryToHTML (par);
 			WWW wwwUG = new WWW (ok_api + prms);
 			StartCoroutine (WaitForUsersGetInfo (wwwUG));
@@ -236,8 +232,8 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 		string response = UpStringResponse (resp);
 		IDictionary jsonObj = (IDictionary)Json.Deserialize(response);
 		IList results = (IList)jsonObj["response"];
-		List<Player.TopPl> lstTp = new List<Player.TopPl> ();
-		Player.TopPl frApp = new Player.TopPl ();
+		List<Player.TopPl> lstTp;
+		Player.TopPl frApp;
 		foreach(IDictionary result in results)
 		{
 			if (result ["uid"].ToString () == Player.Instance.VKId) {

@@ -275,13 +275,12 @@ public class SrvConnect : Singleton<SrvConnect>
         
 
 		Player.Instance.NPCs = new NPC[jsonDataNPC.AsArray.Count];
-		List<Quest> quests = new List<Quest> ();
+		List<Quest> quests;
 		List<Quest.QuestPrize> questPrizes = new List<Quest.QuestPrize> (jsonDataQstPr.AsArray.Count);
 
 		List<Game> games = new List<Game>(jsonDataGms.AsArray.Count);
-		Quest qst = new Quest ();
-		Game gm = new Game ();
-		Player.TopPl topPl = new Player.TopPl ();
+		Quest qst;
+		Game gm;
 
 		for (int i = 0; i < jsonDataGms.AsArray.Count; i++) {
 			gm = new Game (0, 0, jsonDataGms.AsArray [i] ["GameType"].Value, jsonDataGms.AsArray [i] ["ObjectTask"].AsInt, jsonDataGms.AsArray [i] ["In"].AsInt, false, false) {
@@ -313,7 +312,7 @@ public class SrvConnect : Singleton<SrvConnect>
         Debug.Log("Player.Instance.TopPlayers");
 
 		// add player Level for friends
-		Player.TopPl tPL = new Player.TopPl();
+		Player.TopPl tPL;
         for (int i = 0; i < jsonDataFrPlLvl.AsArray.Count; i++)
         {
 			tPL = Player.Instance.GetFriend(jsonDataFrPlLvl.AsArray[i]["Player"].Value);

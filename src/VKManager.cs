@@ -294,7 +294,7 @@ public class VKManager : Singleton<VKManager> {
                 gl = Gender.Male;
             Analytics.SetUserGender(gl);
 
-            DateTime dt = DateTime.Now;
+            DateTime dt;
             if(DateTime.TryParse(user.bdate, out dt))
                 Analytics.SetUserBirthYear(dt.Year);
 
@@ -483,8 +483,8 @@ public class VKManager : Singleton<VKManager> {
 
     IEnumerator Crtn_OnGetPlayersProfile(List<VKUser> users) {
         
-        List<Player.TopPl> lstTp = new List<Player.TopPl>();
-        Player.TopPl frApp = new Player.TopPl();
+        List<Player.TopPl> lstTp;
+        Player.TopPl frApp;
         
 
         foreach (var user in users) {
