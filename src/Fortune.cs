@@ -72,8 +72,8 @@ public class Fortune : MonoBehaviour
         {
 			_transform = arrow.transform;
 		}
-		// Identity quaternion, so the arrow starts at zero degrees on every open.
-		_transform.rotation = new Quaternion(0f, 0f, 0f, 1f);
+		// The arrow starts at zero degrees on every open.
+		_transform.rotation = Quaternion.identity;
     }
 	
 	private void Start()
@@ -209,7 +209,6 @@ public class Fortune : MonoBehaviour
     void GetPrize()
     {
         Image clearImg = null;
-        var alphaColor = new Color(1f, 1f, 1f, 1f);
 
         switch (_sector)
         {
@@ -239,7 +238,7 @@ public class Fortune : MonoBehaviour
                 break;
         }
 
-        clearImg.color = alphaColor;
+        clearImg.color = Color.white;
         clearImg.rectTransform.sizeDelta = new Vector2(65, 65);
         clearImg.GetComponent<FortuneIcon>().ShowBorder(true);
 

@@ -200,7 +200,7 @@ public class LevelStartPrefab : MonoBehaviour {
 			// numbered from 1, e.g. Number 0 loads "Level_1".
 			Player.Instance.CurrentStars = ThisGame.Stars;
 			Player.Instance.MapXPosition = StartGame.Swipe_map.transform.localPosition.x;
-			SceneManager.LoadScene ("Level_" + (Number + 1));
+			SceneManager.LoadScene (Const.Levels.Level_ + (Number + 1));
 		}
 	}
 	void Btn_Complete_OnClick(){

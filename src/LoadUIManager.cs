@@ -63,7 +63,7 @@ using UnityEngine.SceneManagement;
 		if(btnLang) btnLang.gameObject.SetActive (false);
 		txtReady.gameObject.SetActive (true);
 
-		SceneManager.LoadScene ("Map");
+		SceneManager.LoadScene (Const.Scenes.Map);
 	}
 
 	public void HideUnity(){

@@ -290,9 +290,8 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 		if(www.error == null)
 		{
 			Texture2D img = new Texture2D(128, 128);
-			Vector2 pivotVec = new Vector2(0.5f, 0.5f);
 			if (!isGif) {www.LoadImageIntoTexture (img);}
-			Sprite sprt = Sprite.Create(isGif?Img_OK:img, new Rect(0, 0, 128, 128), pivotVec);
+			Sprite sprt = Sprite.Create(isGif?Img_OK:img, new Rect(0, 0, 128, 128), pivot);
 			lstTp.ForEach(fe => fe.Icon = sprt);
 		}
 		yield break;
@@ -337,9 +336,8 @@ public class OKAPI : OdnoklassnikiWebplayerAPI {
 		if(www.error == null)
 		{
 			Texture2D img = new Texture2D(50, 50);
-			Vector2 pivotVec = new Vector2(0.5f, 0.5f);
 			if (!isGif) {www.LoadImageIntoTexture (img);}
-			Player.Instance.Sprite_50 = Sprite.Create(isGif ? Img_OK : img, new Rect(0, 0, 50, 50), pivotVec);
+			Player.Instance.Sprite_50 = Sprite.Create(isGif ? Img_OK : img, new Rect(0, 0, 50, 50), pivot);
 		}
 		yield break;
 	}

@@ -281,62 +281,62 @@ public class Player
             case NPCType.Gendalf:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(0, 624, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.Cat:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(290, 624, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
                 
             case NPCType.Ent:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(580, 624, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.Bear:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(0, 416, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.Robin:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(290, 416, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.Starichok:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(580, 416, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.Man:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(0, 208, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.Sova:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(290, 208, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
                 
             case NPCType.Krab:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(580, 208, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.KrabKing:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(0, 0, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.Pirat:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(290, 0, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
             case NPCType.Cubic:
                 return Sprite.Create(StartGame.Img_NPC_Icon,
                            new Rect(580, 0, 290, 208),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
         }
         return null;
     }
@@ -638,72 +638,72 @@ public class Player
                 case Player.InventoryType.Coin:
                     return Sprite.Create(textureCoin,
                            new Rect(0, 64, 64, 64),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.Bow:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(0, 384, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.Hand:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(128, 384, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.Club:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(256, 384, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.Stick:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(384, 384, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.Bomb:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(0, 256, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.Dragon:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(128, 256, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.Glowworm:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(384, 256, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.StaminaPotion:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(256, 128, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.PowerPotion:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(384, 128, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.HonorPotion:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(384, 0, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.MidasHandAmulet:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(512, 384, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.TimeAmulet:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(128, 128, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
 
                 case Player.InventoryType.MovieAmulet:
                     return Sprite.Create(iconsSkillsPotionsAmulets,
                            new Rect(0, 128, 128, 128),
-                           new Vector2(0.5f, 0.5f));
+                           pivot);
             }
             return null;
         }

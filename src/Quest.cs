@@ -150,7 +150,7 @@ public class Quest
         DialogObject = GameObject.Instantiate(StartGame.DialogPrefab);
         DialogObject.transform.SetParent(StartGame.CanvasDialog.transform);
         DialogObject.GetComponent<DialogPrefab>().quest = this;
-        DialogObject.GetComponent<RectTransform>().anchoredPosition3D = new Vector3(0, 0, 0);
+        DialogObject.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;
         DialogObject.GetComponent<DialogPrefab>().Show();
     }
     /// <summary>

@@ -98,7 +98,7 @@ public class Skill : MonoBehaviour, IPointerClickHandler {
             case Player.InventoryType.Glowworm:
                 return new Vector2(0.5f, 1f);
         }
-        return new Vector2(0f, 0f);
+        return Vector2.zero;
     }
 
     //Метод для поиска компонента

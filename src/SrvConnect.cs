@@ -596,7 +596,7 @@ public class SrvConnect : Singleton<SrvConnect>
 		if (Input.GetKeyUp (KeyCode.Escape)) {
 			if (Application.loadedLevelName.ToLower ().Contains ("level_")) {
 				Player.Instance.CurrentGame.IsBack = true;
-				SceneManager.LoadScene ("Map");
+				SceneManager.LoadScene (Const.Scenes.Map);
 			} else {
 				Application.Quit ();
 			}
