@@ -151,8 +151,8 @@ public class Fortune : MonoBehaviour
     /// </summary>
     IEnumerator Rotate()
     {
-        // Sector centre in degrees, eight 45° sectors: sector 3 gives 3*45-22.5 = 112.5, rounded
-        // to 113 (Mathf.Round rounds half to even, so 112.5 → 112).
+        // Sector centre in degrees, eight 45° sectors: sector 3 gives 3*45-22.5 = 112.5, which
+        // Mathf.Round (half to even) makes 112.
         _angle = Mathf.Round(_sector * 45f - 22.5f);
         _rotate = true;
         delta = 0;
