@@ -12,7 +12,7 @@ public class Achievements_Popup : MonoBehaviour {
 		// Panels are built once in Start, so reopening the popup reuses them instead of adding
 		// duplicates.
 		foreach (var i in Player.Instance.GetActualAchievementList()) {
-			Panel = Instantiate (StartGame.Achievement_Panel) as GameObject;
+			Panel = Instantiate (StartGame.Achievement_Panel);
 			Panel.transform.parent = Content.transform;
 			Panel.GetComponent<Achievement_Panel> ().SetParametr (i);
 		}

@@ -83,7 +83,6 @@ public class LevelStartPrefab : MonoBehaviour {
 
 			if(Player.Instance.IsNewFriendRecord){
 			BackVictory.SetActive(false);
-			BackVictory.SetActive(false);
 			BackFriendsRecord.SetActive(true);
 			TubeFriendsRecord.SetActive(true);
 

@@ -121,8 +121,7 @@ public class NPC
             if (i == QuestsArray.Length - 1) return null;
             if(qst == QuestsArray[i])
             {
-                // The += only changes the local i before return, so this is i + 1.
-                return QuestsArray[i+=1];
+                return QuestsArray[i + 1];
             }
         }
         return null;

@@ -356,7 +356,7 @@ public class Player
         public InventoryMenu(int Id, int LevelOpen)
         {
             this.Id = Id;
-            SetInventory(null); ;
+            SetInventory(null);
             this.LevelOpen = LevelOpen;
         }
 
@@ -816,7 +816,7 @@ public class Player
                         return PlRequest.GiveSupport;
                     default:
                         return PlRequest.None;
-                };
+                }
             }
         }
     }
@@ -956,7 +956,7 @@ public class Player
     {
         if (SCTimer == null)
         {
-            GameObject go = (GameObject)UnityEngine.MonoBehaviour.Instantiate(Resources.Load<GameObject>("Prefabs/GO"));
+            GameObject go = UnityEngine.MonoBehaviour.Instantiate(Resources.Load<GameObject>("Prefabs/GO"));
             SCTimer = go.GetComponent<SCTimer>();
         }
         UpdateAction();
@@ -1314,7 +1314,7 @@ public class Player
     {
         if (SCTimer == null)
         {
-            GameObject go = (GameObject)UnityEngine.MonoBehaviour.Instantiate(Resources.Load<GameObject>("Prefabs/GO"));
+            GameObject go = UnityEngine.MonoBehaviour.Instantiate(Resources.Load<GameObject>("Prefabs/GO"));
             SCTimer = go.GetComponent<SCTimer>();
         }
         if (_crtnHealth != null) SCTimer.StopCoroutine(_crtnHealth);
@@ -1332,7 +1332,7 @@ public class Player
         while (true)
         {
             yield return new WaitForSeconds(1);
-            if (_potionTime == 0 || _potionTime < 0)
+            if (_potionTime <= 0)
             {
                 InventoryMenu menu = GetInventoryMenu(6);
                 if (menu.GetInventory() != null)
@@ -1349,7 +1349,7 @@ public class Player
         {
             yield return new UnityEngine.WaitForSeconds(1);
             // After expiry the loop keeps running without counting, so FortuneActive stays true.
-            if (_fortuneTime == 0 || _fortuneTime < 0)
+            if (_fortuneTime <= 0)
             {
                 continue;
             }
@@ -1662,7 +1662,7 @@ public class Player
 
     public Game GetLastEnableGame()
     {
-        return Games.ToList().LastOrDefault(ld => ld.Enable);
+        return Games.LastOrDefault(ld => ld.Enable);
     }
 
     /// <summary>
@@ -1670,7 +1670,7 @@ public class Player
     /// </summary>
     private int GetLevel()
     {
-        Game game = Games.ToList().LastOrDefault(ld => ld.Done);
+        Game game = Games.LastOrDefault(ld => ld.Done);
         if (game != null)
             return game.Id;
         else
@@ -1806,9 +1806,9 @@ public class Player
     /// </summary>
     public InventoryMenu GetInventoryMenu(int Number)
     {
-        if (Number == 0 || Number < 0 || Number > InventorysMenu.Length)
+        if (Number <= 0 || Number > InventorysMenu.Length)
             return null;
-        return InventorysMenu[--Number];
+        return InventorysMenu[Number - 1];
     }
 
     /// <summary>
@@ -1867,7 +1867,7 @@ public class Player
         // Progress is raised to the current friend count and never lowered.
         if (achvPlayer.Quantity < Friends.Count)
         {
-            achvPlayer.Quantity += Friends.Count - achvPlayer.Quantity;
+            achvPlayer.Quantity = Friends.Count;
             SrvConnect.SaveAchievementPlayer(achvPlayer);
         }
 
@@ -1882,7 +1882,7 @@ public class Player
     {
         if (SCTimer == null)
         {
-            GameObject go = (GameObject)UnityEngine.MonoBehaviour.Instantiate(Resources.Load<GameObject>("Prefabs/GO"));
+            GameObject go = UnityEngine.MonoBehaviour.Instantiate(Resources.Load<GameObject>("Prefabs/GO"));
             SCTimer = go.GetComponent<SCTimer>();
         }
 

@@ -462,7 +462,7 @@ public class SrvConnect : Singleton<SrvConnect>
             { "IsActive", quest.IsActive.ToString() },
             { "Next", quest.Next.ToString() }
         });
-        VKManager.Instance.GAnalytics.LogEvent("Quests", "QuestComplete", Player.Instance.VKId, (long)quest.Id);
+        VKManager.Instance.GAnalytics.LogEvent("Quests", "QuestComplete", Player.Instance.VKId, quest.Id);
 
         WWW www = new WWW (Const.Web.UrlServer + "/UpdateQuest" + StartLoad.Instance.PlTypeFirstParam, form);
 		StartCoroutine (WaitForSave (www, string.Format(quest.IsDialog? "Dialog {0} save" : "Quest {0} save", quest.IsDialog? quest.Id.ToString() : quest.Name)));
@@ -491,7 +491,7 @@ public class SrvConnect : Singleton<SrvConnect>
             { "Stars", starsHi },
             { "Score", gm.Score }
         });
-        VKManager.Instance.GAnalytics.LogEvent("Levels", "LevelComplete", Player.Instance.VKId, (long)gm.Id);
+        VKManager.Instance.GAnalytics.LogEvent("Levels", "LevelComplete", Player.Instance.VKId, gm.Id);
 
         WWW www = new WWW (Const.Web.UrlServer + "/UpdateGame" + StartLoad.Instance.PlTypeFirstParam, form);
 		StartCoroutine (WaitForSave (www, string.Format ("Game {0}-{1} save", gm.Id, gm.Score)));

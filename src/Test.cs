@@ -91,7 +91,7 @@ public class TestingMaxTweens : MonoBehaviour {
 	int tweenIter = 0;
 	void Update(){
 		if(tweenIter<20){
-			GameObject go = GameObject.CreatePrimitive(PrimitiveType.Cube)as GameObject;
+			GameObject go = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			Destroy(go.GetComponent(typeof(BoxCollider)));
 			LeanTween.moveX(go, 100, 2).setUseEstimatedTime(true).setOnComplete(delegate(){
 				Debug.Log("finishes Time:"+Time.timeScale);
