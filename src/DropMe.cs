@@ -156,13 +156,13 @@ public class DropMe : MonoBehaviour, IDropHandler, IPointerEnterHandler, IPointe
         if (originalObj == null)
             return null;
 
-        var dragMe = originalObj.GetComponent<Image>();
-        if (dragMe == null)
+        var image = originalObj.GetComponent<Image>();
+        if (image == null)
             return null;
 
         if (getIop)
             InvObjectPref = originalObj.GetComponent<InventoryObjectPrefab>();
 
-        return dragMe.sprite;
+        return image.sprite;
     }
 }

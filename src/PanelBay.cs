@@ -11,13 +11,13 @@ public class PanelBay : MonoBehaviour {
     public Button btn_Close;
     public Hide_Show_UI fadePnl;
 
-    private int prize = 25;
+    private int price = 25;
 
     private void Awake()
     {
         // Reads the mode once in Awake; the label is not updated if the game mode changes later.
         this.lbl_Bay.text = JMFUtils.wc.isTimerGame ? "+10" : "+5";
-        this.lbl_Price.text = prize.ToString();
+        this.lbl_Price.text = price.ToString();
     }
 
     // Use this for initialization
@@ -33,7 +33,7 @@ public class PanelBay : MonoBehaviour {
     void Bay()
     {
         // Lacking coins, it pauses moves and the timer and opens the buy popup instead of buying.
-        if (Player.Instance.Coins < prize)
+        if (Player.Instance.Coins < price)
         {
             JMFUtils.gm.audioScript.playerFX.PlayOneShot(popupBay.OpenClip);
             JMFUtils.gm.canMove = false;
@@ -44,14 +44,14 @@ public class PanelBay : MonoBehaviour {
         }
         else
         {
-            Player.Instance.Coins -= prize;
+            Player.Instance.Coins -= price;
             // Adds 10 seconds in timer games or 5 moves otherwise, matching the label set in
             // Awake.
             JMFUtils.wc.AddTimeOrMove(JMFUtils.wc.isTimerGame ? 10 : 5);
             // Each purchase costs 25 more than the last: 25, 50, 75; the price resets only when
             // the component is recreated.
-            prize += 25;
-            lbl_Price.text = prize.ToString();
+            price += 25;
+            lbl_Price.text = price.ToString();
         }
     }
     

@@ -1244,10 +1244,10 @@ public class Player
             achvPl.Quantity += CurrentStars;
             SrvConnect.SaveAchievementPlayer(achvPl);
 
-            LevelIconPrefab lvlPrdb = StartGame.GetLvlPrefab(CurrentGame);
+            LevelIconPrefab lvlPrefab = StartGame.GetLvlPrefab(CurrentGame);
             // Stars must be stored before UpdateStars so the icon draws the new count.
             CurrentGame.Stars = CurrentStars;
-            lvlPrdb.UpdateStars();
+            lvlPrefab.UpdateStars();
         }
     }
     /// <summary>
@@ -1816,15 +1816,15 @@ public class Player
     /// </summary>
     public InventoryMenu[] CreateInventoryMenu()
     {
-        InventoryMenu[] mIO = new InventoryMenu[5];
+        InventoryMenu[] menus = new InventoryMenu[5];
 
-        mIO[0] = new InventoryMenu(1, 0);
-        mIO[1] = new InventoryMenu(2, 2);
-        mIO[2] = new InventoryMenu(3, 5);
-        mIO[3] = new InventoryMenu(4, 10);
-        mIO[4] = new InventoryMenu(5, 15);
+        menus[0] = new InventoryMenu(1, 0);
+        menus[1] = new InventoryMenu(2, 2);
+        menus[2] = new InventoryMenu(3, 5);
+        menus[3] = new InventoryMenu(4, 10);
+        menus[4] = new InventoryMenu(5, 15);
 
-        return mIO;
+        return menus;
     }
 
     private void ChangeExperience()

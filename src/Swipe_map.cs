@@ -243,8 +243,8 @@ public class Swipe_map : MonoBehaviour {
     {
         // Refreshes level markers from the last unlocked game; the map position itself is not
         // moved here.
-        var _curLevel = Player.Instance.GetLastEnableGame();
-        StartGame.UpdateLevelPrefs(_curLevel, true);
+        var curLevel = Player.Instance.GetLastEnableGame();
+        StartGame.UpdateLevelPrefs(curLevel, true);
     }
 
     /// <summary>

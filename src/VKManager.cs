@@ -287,12 +287,12 @@ public class VKManager : Singleton<VKManager> {
             
             Player.Instance.VKId = user.id.ToString();
             Analytics.SetUserId(user.id.ToString());
-            Gender gl = Gender.Unknown;
+            Gender gender = Gender.Unknown;
             if(user.sex == 1)
-                gl = Gender.Female;
+                gender = Gender.Female;
             else if(user.sex == 2)
-                gl = Gender.Male;
-            Analytics.SetUserGender(gl);
+                gender = Gender.Male;
+            Analytics.SetUserGender(gender);
 
             DateTime dt;
             if(DateTime.TryParse(user.bdate, out dt))
@@ -329,7 +329,7 @@ public class VKManager : Singleton<VKManager> {
         Screen.SetResolution (760, 620, false);
     }
 
-    IEnumerator UpdateOderSuccess(string orderId) {
+    IEnumerator UpdateOrderSuccess(string orderId) {
         yield return(StartCoroutine(Player.Instance.SrvConnect.UpdateOrder_VK(orderId)));
     }
 
@@ -621,7 +621,7 @@ public class VKManager : Singleton<VKManager> {
 
     public void OnOrderSuccess(string orderId) {
 
-        StartCoroutine(UpdateOderSuccess(orderId));
+        StartCoroutine(UpdateOrderSuccess(orderId));
     }
 
     public void OnOrderFail(int errorCode) {

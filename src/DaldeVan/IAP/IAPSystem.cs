@@ -24,7 +24,7 @@ namespace DaldeVan.IAP
         private IStoreController _storeController;
         private IExtensionProvider _storeExtProvider;
 
-        private bool _isGoolgePlayStoreSelected;
+        private bool _isGooglePlayStoreSelected;
         private bool _isAppleStoreSelected;
 
         private CrossPlatformValidator _validator;
@@ -35,7 +35,7 @@ namespace DaldeVan.IAP
             MarketItems.Clear();
             ButtonsPurchase.Clear();
             // Apple store flag is never set here; only the Android check is made.
-            _isGoolgePlayStoreSelected = Application.platform == RuntimePlatform.Android;
+            _isGooglePlayStoreSelected = Application.platform == RuntimePlatform.Android;
             if (validator == null)
             {
                 Debug.Log("Default validator apply to IAP");
