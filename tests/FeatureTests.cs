@@ -18,7 +18,7 @@ namespace Tests
         };
 
         [Fact]
-        public void Job15_WheelGivesOnePrizeStopsOnItsSectorThenWaitsADay()
+        public void WheelGivesOnePrizeStopsOnItsSectorThenWaitsADay()
         {
             ToMap();
             P.FortuneDate = DateTime.Now.AddDays(-1);
@@ -68,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job16_AchievementsShowProgressPayTheirRewardAndShowTheNextStage()
+        public void AchievementsShowProgressPayTheirRewardAndShowTheNextStage()
         {
             if (P.GetStars() < 3) WinNextLevel();
             ToMap();
@@ -133,7 +133,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job17_DailyOfferForThePlayersLevelWithTimeToMidnight()
+        public void DailyOfferForThePlayersLevelWithTimeToMidnight()
         {
             ToMap();
             ToMap();
@@ -152,7 +152,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job06_LanguageSwitchChangesTextsAndTheWheelBackground()
+        public void LanguageSwitchChangesTextsAndTheWheelBackground()
         {
             using var server = GameServerHost.Start();
             string[] output = HostProcess.Run(server, "none", "click btnLang", "click btnStart", "tap LevelIcon_1", "click btn_Fortune", "show", "click Btn_Lang", "show")

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>One server stand-in and one game loaded on a device (job 1) for the whole process.</summary>
+    /// <summary>One server stand-in and one game loaded on a device for the whole process.</summary>
     public sealed class GameFixture : IDisposable
     {
         public readonly GameServerHost Server = GameServerHost.Start();
@@ -39,7 +39,7 @@ namespace Tests
     [CollectionDefinition("Game")]
     public class GameCollection : ICollectionFixture<GameFixture> { }
 
-    /// <summary>Base of the in-process job tests: the loaded game and the host's commands.</summary>
+    /// <summary>Base of the in-process tests: the loaded game and the host's commands.</summary>
     [Collection("Game")]
     public abstract class GameTest
     {

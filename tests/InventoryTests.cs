@@ -19,7 +19,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job12_DraggedItemsFillSlotsPotionStartsItsTimerAmuletCountsGames()
+        public void DraggedItemsFillSlotsPotionStartsItsTimerAmuletCountsGames()
         {
             OpenInventory();
             Run("drag Item_Bow Slot_1");
@@ -51,6 +51,7 @@ namespace Tests
             var bow = Item(Player.InventoryType.Bow);
             bow.Quantity = Math.Max(bow.Quantity, 1);
             Item(Player.InventoryType.Dragon).Quantity = 0;
+            P.GetInventoryMenu(1).SetInventory(null);
             var before = P.GetInventoryMenu(6).GetInventory();
 
             Run("drag Item_Dragon Slot_1");
@@ -72,7 +73,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job13_SkillSlotPicksAndDropsTheWeaponAndTheDragonFollowsAndFires()
+        public void SkillSlotPicksAndDropsTheWeaponAndTheDragonFollowsAndFires()
         {
             OpenInventory();
             var dragon = Item(Player.InventoryType.Dragon);
@@ -131,7 +132,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job14_OptionsPauseAndResumeTheMatchExtraMovesCostMoreEachTime()
+        public void OptionsPauseAndResumeTheMatchExtraMovesCostMoreEachTime()
         {
             StartLevel(1);
             var wc = JMFUtils.wc;

@@ -11,7 +11,7 @@ namespace Tests
         public LoadTests(GameFixture fixture) : base(fixture) { }
 
         [Fact]
-        public void Job01_DevicePlayerLoadsFromServerAndStartOpensMap()
+        public void DevicePlayerLoadsFromServerAndStartOpensMap()
         {
             Assert.Equal(SystemInfo.deviceUniqueIdentifier, P.VKId);
             Assert.True(Fixture.Server.Store.Exists(P.VKId));
@@ -33,7 +33,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job01_ALoadThatCannotReachTheServerStopsAndLogsIt()
+        public void ALoadThatCannotReachTheServerStopsAndLogsIt()
         {
             var exp = P.Exp;
             var games = P.Games;
@@ -61,7 +61,7 @@ namespace Tests
     public class SignInTests
     {
         [Fact]
-        public void Job02_VkAppSignsInWithProfileAndFriends()
+        public void VkAppSignsInWithProfileAndFriends()
         {
             using var server = GameServerHost.Start();
             string output = HostProcess.Run(server, "vk", "show");
@@ -72,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job03_VkWebPageSignsInByReceiveUserId()
+        public void VkWebPageSignsInByReceiveUserId()
         {
             using var server = GameServerHost.Start();
             string output = HostProcess.Run(server, "vkweb", "send VKManager ReceiveUserId 1003", "wait 5", "show");
@@ -81,7 +81,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job04_GooglePlaySignsInAsLocalUser()
+        public void GooglePlaySignsInAsLocalUser()
         {
             using var server = GameServerHost.Start();
             string output = HostProcess.Run(server, "gplay", "show");
@@ -90,7 +90,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job05_OkSignsInWithSignedRestCalls()
+        public void OkSignsInWithSignedRestCalls()
         {
             using var server = GameServerHost.Start();
             string output = HostProcess.Run(server, "ok", "show");

@@ -11,7 +11,7 @@ namespace Tests
         public MapTests(GameFixture fixture) : base(fixture) { }
 
         [Fact]
-        public void Job07_MapPansWithinOpenedLocationsAndLightsItsButton()
+        public void MapPansWithinOpenedLocationsAndLightsItsButton()
         {
             ToMap();
             var map = StartGame.Swipe_map;
@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job08_LevelPopupShowsTaskTopsAndSlotsThenStartsTheLevel()
+        public void LevelPopupShowsTaskTopsAndSlotsThenStartsTheLevel()
         {
             ToMap();
             Run("tap LevelIcon_1");
@@ -63,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job09_WinPaysNewStarsSavesAndCompleteEnablesTheNextLevel()
+        public void WinPaysNewStarsSavesAndCompleteEnablesTheNextLevel()
         {
             ToMap();
             int number = P.GetNumberGame(P.GetLastEnableGame()) + 1;
@@ -97,7 +97,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job09_LossCostsHealthAndShowsLosePopupEscapeOnlyGoesBack()
+        public void LossCostsHealthAndShowsLosePopupEscapeOnlyGoesBack()
         {
             StartLevel(1);
             int health = P.Health;

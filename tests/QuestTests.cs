@@ -9,7 +9,7 @@ namespace Tests
         public QuestTests(GameFixture fixture) : base(fixture) { }
 
         [Fact]
-        public void Job11_DialogClosesByTapThenQuestIsBoughtAndItsPrizePaid()
+        public void DialogClosesByTapThenQuestIsBoughtAndItsPrizePaid()
         {
             ToMap();
             NPC gendalf = P.GetNPC(Player.NPCType.Gendalf);

@@ -10,7 +10,7 @@ namespace Tests
         public ScreenTests(GameFixture fixture) : base(fixture) { }
 
         [Fact]
-        public void Job23_ScreenHelpersFollowTheirRules()
+        public void ScreenHelpersFollowTheirRules()
         {
             ToMap();
             Screen.fullScreen = true;
@@ -38,7 +38,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job24_TweenBehavioursRunPauseAndResume()
+        public void TweenBehavioursRunPauseAndResume()
         {
             Run("scene Testing243");
             Engine.Run(0.5f);

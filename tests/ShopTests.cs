@@ -12,7 +12,7 @@ namespace Tests
         public ShopTests(GameFixture fixture) : base(fixture) { }
 
         [Fact]
-        public void Job18_StorePurchaseGivesCoinsAndMaxHealthOnlyWhenPaid()
+        public void StorePurchaseGivesCoinsAndMaxHealthOnlyWhenPaid()
         {
             ToMap();
             Run("click btn_BayCoin");
@@ -37,7 +37,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job18_VkPageOrderGivesTheItemOnceForAChargeableOrder()
+        public void VkPageOrderGivesTheItemOnceForAChargeableOrder()
         {
             using var server = GameServerHost.Start();
             server.Store.AddOrder("1001", 77, 3, "chargeable");
@@ -52,7 +52,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job18_OkPaymentPaysOnlyWhenThePageSaysOk()
+        public void OkPaymentPaysOnlyWhenThePageSaysOk()
         {
             ToMap();
             Run("click btn_BayCoin");
@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job19_FinishedRewardedAdGivesFifteenCoinsSkippedOrNoAdsGiveNothing()
+        public void FinishedRewardedAdGivesFifteenCoinsSkippedOrNoAdsGiveNothing()
         {
             ToMap();
             Run("click btn_BayCoin");

@@ -12,7 +12,7 @@ namespace Tests
         static readonly string[] WinLevelOne = { "click btnStart", "tap LevelIcon_1", "click Btn_Start", "win 3 1200", "click Btn_Complete", "show" };
 
         [Fact]
-        public void Job20_VkWinPostsToTheWallAndFriendsCarryTheirLevels()
+        public void VkWinPostsToTheWallAndFriendsCarryTheirLevels()
         {
             using var server = GameServerHost.Start();
             server.Store.Edit("1002", p => p.Level = 4);
@@ -27,7 +27,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job20_OkWinPostsThroughThePageAndInviteAsksThePage()
+        public void OkWinPostsThroughThePageAndInviteAsksThePage()
         {
             using var server = GameServerHost.Start();
             string output = HostProcess.Run(server, "ok", WinLevelOne);
@@ -37,7 +37,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job21_RequestsAreStoredUpdatedDeletedAndLoadedBack()
+        public void RequestsAreStoredUpdatedDeletedAndLoadedBack()
         {
             var loaded = P.PlayersRequest.Single(r => r.PlayerId == "1004");
             Assert.Equal(Player.PlRequest.GiveSupport, loaded.Request);
@@ -68,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job22_ProgressComesBackAfterARestart()
+        public void ProgressComesBackAfterARestart()
         {
             using var server = GameServerHost.Start();
             string first = HostProcess.Run(server, "none", "click btnStart", "tap NPC_Gendalf", "click Btn_Skip", "click Btn_Bay", "click Btn_Ok",

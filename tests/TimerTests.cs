@@ -22,7 +22,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job10_HealthComesBackHourlyHalfHourlyWithStaminaPotionUpToTheMaximum()
+        public void HealthComesBackHourlyHalfHourlyWithStaminaPotionUpToTheMaximum()
         {
             ToMap();
             P.GetInventoryMenu(6).SetInventory(null);
@@ -59,7 +59,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job10_OfflineHoursAreAddedOnceAtLoadUpToTheMaximum()
+        public void OfflineHoursAreAddedOnceAtLoadUpToTheMaximum()
         {
             foreach (var (platform, id, hours, health) in new[] { ("none", SystemInfo.deviceUniqueIdentifier, 2, 2), ("ok", "5001", 10, 5) })
             {
